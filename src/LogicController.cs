@@ -17,7 +17,6 @@ namespace velneVo
     internal class LogicController
     {    
         protected ELOController FELOController = null;
-        protected ELOIndexserver FELOIx = null;
         protected Configuration FProviderSettings = null;
         protected String FProviderName = "";
         protected ICobraLogger FLogger = CobraMain.Logger;

@@ -11,21 +11,19 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
-using Cobra.Common.Database.Interfaces;
-using Cobra.Common.Database.Schema;
 using Cobra.Common.DocumentManagement;
 using Cobra.Common.DocumentManagement.Classes;
 using Cobra.NsFileBasedDMS.Interfaces;
 using Cobra.Common;
 using Cobra.Common.Logging;
 using System.Collections.Generic;
-using Cobra.Common.Database.Data;
 using System.Xml;
 using velneVo.Config;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 
 using velneVo.SerialDocument;
+using MenuItem = Cobra.Common.DocumentManagement.MenuItem;
 
 
 namespace velneVo

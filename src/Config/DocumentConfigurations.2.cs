@@ -1,4 +1,3 @@
-using Cobra.Common.TableTemplates;
 
 using System.Runtime.Serialization;
 using velneVo.ELO;

@@ -407,6 +407,12 @@ namespace velneVo.Config
         public DocumentConfigurations DocumentConfigurations { get; set; }
 
         /// <summary>
+        /// Gets or sets the archive path (folders separated by ¶) for serial-letter main documents.
+        /// </summary>
+        [DataMember]
+        public string ArchiveSerialMasterDocPath { get; set; }
+
+        /// <summary>
         /// Gets or sets the user group pairings.
         /// </summary>
         /// <value>

@@ -3,16 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using IDNet.Logging;
 using Cobra.Common;
-using Cobra.Common.Database.Schema;
-using Cobra.Common.Database.Schema.EntityFramework;
-using Cobra.Common.Message;
 using Cobra.Common.DocumentManagement;
-using Cobra.Common.Configuration;
-using Cobra.Common.Processing.Data;
 using Cobra.Common.DocumentManagement.Classes;
-using Cobra.Common.UserDefinedField;
 using velneVo.ELO;
 
 namespace velneVo.Document

@@ -11,7 +11,6 @@
  */
 using Cobra.Common.DocumentManagement;
 using Cobra.Common.UserManagement;
-using DevExpress.Utils.Gesture;
 using velneVo.Config;
 using velneVo.Search;
 using IDNET.COM.ELO;
@@ -1687,7 +1686,7 @@ namespace velneVo.ELO
         /// <summary>
         /// Copies the archive date, subject, document date and original file suffix of object objID
         /// into docValues when PrepareObjectEx returns 2 or more. The dates are parsed with
-        /// DateTime.Parse in the current culture. The method returns false on every path.
+        /// DateTime.Parse in the current culture. The result is true only when the values were read.
         /// </summary>
         public bool ReadDocumentValues(int objID, Mask docValues)
         {
@@ -1718,6 +1717,7 @@ namespace velneVo.ELO
                     docValues.Subject = FELOClient.ObjShort;
                     docValues.DocDate = DateTime.Parse(FELOClient.ObjXDate);
                     docValues.FileSuffix = FELOClient.GetDocExt(objID, (int)FileType.original);
+                    return true;
                 }
                 else
                     FLogger.Error($"Das Dokument {objID} konnte nicht in den Speicher geladen werden. Fehlernummer: PrepareObjectEx={retcode}");

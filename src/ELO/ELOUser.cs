@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 
-using DevExpress.Xpo;
 
 namespace velneVo.ELO
 {

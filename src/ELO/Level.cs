@@ -1,4 +1,3 @@
-using CobraCommon;
 using velneVo.ELO;
 using System;
 using System.Collections.Generic;

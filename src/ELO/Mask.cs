@@ -1,7 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using DevExpress.XtraEditors;
-using CobraCommon;
 using System.Windows.Forms;
 
 namespace velneVo.ELO

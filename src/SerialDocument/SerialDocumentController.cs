@@ -11,13 +11,9 @@
  * an empty reference; ReplaceDocument rethrows instead.
  */
 using Cobra.Common;
-using Cobra.Common.Database.Schema;
-using Cobra.Common.Database.SchemaBasedAccess;
 using Cobra.Common.DocumentManagement;
 using Cobra.Common.DocumentManagement.Classes;
-using Cobra.Common.Error;
 using velneVo.ELO;
-using velneVo.Provider.Settings;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -5,7 +5,8 @@
 // users.txt ("id|name|isGroup"), keys.txt ("id|name"), options.txt ("number=value"), postbox/
 // (incoming files) and postbox.selected (file names selected in the postbox). The log-on that the
 // add-in looks for is the HKCU value Software\ELO Digital\Elo32.1\Options\ActiveUser, which
-// "stubs.exe logon <user>" sets and "stubs.exe logoff" clears.
+// "stubs.exe logon <user>" sets and "stubs.exe logoff" clears; "stubs.exe file <file> <mask> [values]"
+// files a document by hand into the top folder and prints its GUID.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -57,11 +58,22 @@ namespace IDNET.COM.ELO
 
         public static int Main(string[] args)
         {
+            if (args.Length >= 3 && args[0] == "file")
+            {
+                // Files a document by hand, as a user of the client would: file, short name, mask, index values.
+                var client = new Professional();
+                client.PrepareObjectEx(0, 254, int.Parse(args[2]));
+                client.ObjShort = Path.GetFileNameWithoutExtension(args[1]);
+                for (int i = 3; i < args.Length; i++) client.SetObjAttrib(i - 3, args[i]);
+                if (client.AddPostboxFile(args[1]) != 1 || client.MoveToArchive("#1") != 1) return 1;
+                Console.WriteLine(client.GetGuidFromObj(client.GetEntryId((int)PostboxWildCard.lastentry)));
+                return 0;
+            }
             using (var key = Registry.CurrentUser.CreateSubKey(OptionsKey))
             {
                 if (args.Length == 2 && args[0] == "logon") key.SetValue("ActiveUser", args[1]);
                 else if (args.Length == 1 && args[0] == "logoff") key.DeleteValue("ActiveUser", false);
-                else { Console.Error.WriteLine("usage: stubs.exe logon <user> | logoff"); return 1; }
+                else { Console.Error.WriteLine("usage: stubs.exe logon <user> | logoff | file <file> <mask> [field values...]"); return 1; }
             }
             Console.WriteLine(args[0] == "logon" ? "Angemeldet: " + args[1] : "Abgemeldet");
             return 0;

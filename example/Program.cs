@@ -63,6 +63,12 @@ static class Program
         bool initialized = plugIn.Initialize();
         Console.WriteLine("Initialize: " + initialized);
         if (!initialized || command == "init") return initialized ? 0 : 2;
+        try { return Run(plugIn, command, a); }
+        catch (Exception ex) { Console.WriteLine("Ausnahme: " + ex.Message); return 3; }
+    }
+
+    static int Run(velneVoPlugIn plugIn, string command, string[] a)
+    {
         switch (command)
         {
             case "add": Console.WriteLine(Show(plugIn.AddDocument(a[1], Field(a[0]), Keywords(a.Skip(2))))); break;

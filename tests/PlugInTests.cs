@@ -112,4 +112,44 @@ public class PlugInTests : IDisposable
         Assert.Empty(result.Items);
         Assert.Equal(new[] { "Öffnen" }, plugIn.ToolbarItems.Select(m => m.Name));
     }
+
+    private string FileByHand(string name)
+    {
+        var file = Path.Combine(Path.GetTempPath(), name);
+        File.WriteAllText(file, name);
+        var client = new IDNET.COM.ELO.Professional();
+        client.PrepareObjectEx(0, 254, 1);
+        client.ObjShort = name;
+        client.SetObjAttrib(2, "7");
+        client.AddPostboxFile(file);
+        client.MoveToArchive("#1");
+        return client.GetGuidFromObj(client.GetEntryId((int)IDNET.COM.ELO.PostboxWildCard.lastentry));
+    }
+
+    [Fact]
+    public void ArchivedDocumentIsFoundReadAndDeleted()
+    {
+        var plugIn = Start(Settings());
+        var guid = FileByHand("angebot.txt");
+        Assert.Equal("angebot.txt", plugIn.GetDocumentItem(guid).Caption);
+        Assert.Equal(guid, plugIn.Query(new SearchItem { Caption = "Dokument" }, AdressScope.AllAddresses, new CurrentViewData(), new List<Address>()).Items.Single().Identifier);
+        Assert.EndsWith(".txt", plugIn.GetFileName(guid));
+        Assert.True(plugIn.DeleteDocument(guid));
+        Assert.Null(plugIn.GetDocumentItem(guid));
+    }
+
+    [Fact]
+    public void AssignedTemplateKeepsItsIdentifierAndTakesNewVersions()
+    {
+        var plugIn = Start(Settings());
+        var guid = FileByHand("vorlage.txt");
+        var reference = plugIn.GetReference(new DocumentItem { Identifier = guid });
+        var item = plugIn.AssignDocumentReference(reference, Field(100), new List<DmsKeyword>(), 1);
+        Assert.True(item.HasDocumentReference);
+        var replacement = Path.Combine(FArchive, "neu.txt");
+        File.WriteAllText(replacement, "neu");
+        plugIn.ReplaceDokument(reference, replacement);
+        Assert.Equal("neu", File.ReadAllText(plugIn.GetReference(new DocumentItem { Identifier = guid }).Filename));
+        Assert.Throws<NotSupportedException>(() => plugIn.AssignDocumentReference(reference, Field(100), new List<DmsKeyword>()));
+    }
 }

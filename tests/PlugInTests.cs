@@ -62,7 +62,7 @@ public class PlugInTests : IDisposable
         File.WriteAllText(file, "Hallo");
         var item = plugIn.AddDocument(file, Field(100), new List<DmsKeyword>());
         Assert.Equal("", item.Identifier);
-        Assert.Equal(1, Directory.GetFiles(Path.Combine(FArchive, "docs")).Length == 0 ? 1 : 0);
+        Assert.Empty(Directory.GetFiles(Path.Combine(FArchive, "docs")));
     }
 
     [Fact]

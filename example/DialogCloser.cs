@@ -12,7 +12,10 @@ public static class DialogCloser
 {
     private static Timer FTimer;
 
-    public static void Start(Action<Form> answer = null)
+    /// <summary>Answers an open form instead of closing it, when set.</summary>
+    public static Action<Form> Answer;
+
+    public static void Start()
     {
         if (FTimer != null || Environment.GetEnvironmentVariable("EXAMPLE_INTERACTIVE") != null) return;
         FTimer = new Timer { Interval = 200 };
@@ -22,7 +25,7 @@ public static class DialogCloser
             {
                 var text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as string;
                 Console.WriteLine($"[{form.Text}] {text}");
-                if (answer != null) answer(form); else form.Close();
+                if (Answer != null) Answer(form); else form.Close();
             }
         };
         FTimer.Start();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using Cobra.Common.DocumentManagement;
 using Cobra.Common.DocumentManagement.Classes;
 using Microsoft.Win32;
@@ -27,7 +28,7 @@ public class PlugInTests : IDisposable
 
     public void Dispose() { if (Directory.Exists(FArchive)) Directory.Delete(FArchive, true); }
 
-    private static string Settings(Action<Configuration> change = null)
+    private static string Settings(Action<Configuration, Classification> change = null)
     {
         var config = new Configuration { ArchiveSerialMasterDocPath = "Serienbriefe" };
         config.DocumentConfigurations.CreateNewDocumentConfiguration("Korrespondenz", 100, out var doc);
@@ -38,7 +39,7 @@ public class PlugInTests : IDisposable
         part.Value = "Kunden";
         part.CutStart = -1;
         doc.References[0].LevelList.Add(level);
-        change?.Invoke(config);
+        change?.Invoke(config, doc);
         var plugIn = new velneVoPlugIn { Settings = new DmsSettings { ProviderSettings = "" } };
         var dialog = new velneVoConfig(plugIn.Settings, config, "2018", null);
         typeof(velneVoConfig).GetProperty("Configuration").SetValue(dialog, config);
@@ -52,7 +53,24 @@ public class PlugInTests : IDisposable
         return plugIn;
     }
 
-    private static FieldInfo Field(int id) => new FieldInfo { ID = id, FullName = "Dokument", KeywordDefFieldInfos = new[] { new KeywordDefFieldInfo { DmsKeywords = new List<DmsKeyword>() } } };
+    private static FieldInfo Field(int id, params DmsKeyword[] keywords) => new FieldInfo { ID = id, FullName = "Dokument", KeywordDefFieldInfos = new[] { new KeywordDefFieldInfo { DmsKeywords = keywords.ToList() } } };
+
+    private static void Answer(Action<Form> answer, Action job)
+    {
+        DialogCloser.Answer = answer;
+        try { job(); } finally { DialogCloser.Answer = null; }
+    }
+
+    private static Control Find(Form form, string name) => form.Controls.Find(name, true).Single();
+
+    // Clicked after the closer's tick has returned, so a dialog the click opens gets answered too.
+    private static void Click(Form form, string text)
+    {
+        var button = FindAll(form).OfType<Button>().Single(b => b.Text == text);
+        form.BeginInvoke((Action)button.PerformClick);
+    }
+
+    private static IEnumerable<Control> FindAll(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(FindAll(c)));
 
     [Fact]
     public void AddDocumentEndsBehindTheLicenceRefusal()
@@ -85,7 +103,7 @@ public class PlugInTests : IDisposable
     [Fact]
     public void SettingsPasswordIsStoredEncrypted()
     {
-        var xml = Settings(c => c.IndexserverPassword = "geheim");
+        var xml = Settings((c, d) => c.IndexserverPassword = "geheim");
         Assert.DoesNotContain(">geheim<", xml.Replace("<IndexserverPassword>geheim</IndexserverPassword>", ""));
         Assert.Equal("geheim", PlugInParameters.Decrypt(PlugInParameters.Encrypt("geheim")));
     }
@@ -151,5 +169,121 @@ public class PlugInTests : IDisposable
         plugIn.ReplaceDokument(reference, replacement);
         Assert.Equal("neu", File.ReadAllText(plugIn.GetReference(new DocumentItem { Identifier = guid }).Filename));
         Assert.Throws<NotSupportedException>(() => plugIn.AssignDocumentReference(reference, Field(100), new List<DmsKeyword>()));
+    }
+
+    [Fact]
+    public void OpenedDocumentBecomesTheClientsActiveEntry()
+    {
+        var plugIn = Start(Settings());
+        var guid = FileByHand("rechnung.txt");
+        plugIn.OpenDocument(guid);
+        var client = new IDNET.COM.ELO.Professional();
+        Assert.Equal(guid, client.GetGuidFromObj(client.GetEntryId(-1)));
+    }
+
+    [Fact]
+    public void ContextMenuDeleteRemovesTheFoundDocument()
+    {
+        var plugIn = Start(Settings());
+        var found = new velneVo.Search.SearchResultItem { Identifier = FileByHand("mahnung.txt") };
+        Assert.Equal(new[] { "Öffnen", "Löschen" }, plugIn.GetContextMenu(found).Select(m => m.Name));
+        plugIn.ExecuteMenuItem("Löschen", found);
+        Assert.Null(plugIn.GetDocumentItem(found.Identifier));
+    }
+
+    [Fact]
+    public void KeywordChangeMovesTheDocumentToTheKeywordsFolder()
+    {
+        var subject = Guid.NewGuid();
+        var plugIn = Start(Settings((c, d) =>
+        {
+            var part = d.References[0].LevelList[0].GeLevelPart(0);
+            part.Typ = subject;
+            part.Value = "";
+        }));
+        var guid = FileByHand("alt.txt");
+        var keyword = new DmsKeyword { KeywordName = "Betreff", KeywordValue = "Neuer Betreff", KeywordDef = new KeywordDef { ID = subject } };
+        var document = plugIn.GetDocumentItem(guid);
+#pragma warning disable 612
+        plugIn.OnKeywordChanged(Field(100, keyword), document, keyword);
+#pragma warning restore 612
+        var client = new IDNET.COM.ELO.Professional();
+        client.PrepareObject(client.GetObjFromGuid(guid), 0, 0);
+        Assert.Equal(client.LookupIndex("¶Neuer Betreff"), client.ObjMainParent);
+    }
+
+    [Fact]
+    public void DeleteOnEntryFollowsTheFieldsConfiguration()
+    {
+        var plugIn = Start(Settings((c, d) => c.DocumentConfigurations.CreateNewDocumentConfiguration("Behalten", 101, out _)));
+        var kept = FileByHand("behalten.txt");
+        var gone = FileByHand("weg.txt");
+#pragma warning disable 612
+        plugIn.OnDeleteDocumentItem(Field(101), new[] { new DocumentItem { Identifier = kept } });
+        plugIn.OnDeleteDocumentItem(Field(100), new[] { new DocumentItem { Identifier = gone } });
+#pragma warning restore 612
+        Assert.NotNull(plugIn.GetDocumentItem(kept));
+        Assert.Null(plugIn.GetDocumentItem(gone));
+    }
+
+    [Fact]
+    public void RequiresFilenameAsksForThePostboxOnlyWhereConfigured()
+    {
+        var plugIn = Start(Settings((c, d) =>
+        {
+            c.DocumentConfigurations.CreateNewDocumentConfiguration("Post", 101, out var post);
+            post.ExternalFromPostbox = true;
+        }));
+        Assert.True(plugIn.RequiresFilename(Field(100), null));
+        Answer(box => box.DialogResult = DialogResult.No, () => Assert.True(plugIn.RequiresFilename(Field(101), null)));
+        Answer(box => box.DialogResult = DialogResult.Yes, () => Assert.False(plugIn.RequiresFilename(Field(101), null)));
+    }
+
+    [Fact]
+    public void ChangedSettingsReachTheConfigDialog()
+    {
+        var plugIn = Start(Settings());
+        plugIn.OnConfigurationChanging(new DmsSettings { ProviderSettings = Settings((c, d) => c.IndexserverURL = "http://localhost:1/ix") });
+        plugIn.OnConfigurationChanged(new DmsSettings { ProviderSettings = Settings((c, d) => c.IndexserverURL = "http://localhost:2/ix") });
+        Assert.True(plugIn.ShowConfigDialog());
+        Assert.Contains("http://localhost:2/ix", plugIn.Settings.ProviderSettings);
+    }
+
+    [Fact]
+    public void ConfigDialogHandsBackItsEditsToTheNextStart()
+    {
+        var plugIn = Start(Settings());
+        int step = 0;
+        Answer(form =>
+        {
+            if (form is RenameDocType rename)
+            {
+                Find(rename, "txtbox_newName").Text = "Verträge";
+                Click(rename, "Übernehmen");
+            }
+            else if (Application.OpenForms.Count == 1 && step++ == 0)
+            {
+                Find(form, "IndexserverURL").Text = "http://localhost:3/ix";
+                ((NumericUpDown)Find(form, "FieldID")).Value = 200;
+                Click(form, "Neu");
+            }
+            else if (Application.OpenForms.Count == 1) Click(form, "OK");
+        }, () => Assert.True(plugIn.ShowConfigDialog()));
+        var next = Start(plugIn.Settings.ProviderSettings);
+        Assert.Contains("http://localhost:3/ix", next.Settings.ProviderSettings);
+        Assert.Contains("Verträge", next.Settings.ProviderSettings);
+    }
+
+    [Fact]
+    public void SavedReferenceIsCopiedOnceAndStreamIsNotOffered()
+    {
+        var plugIn = Start(Settings());
+        var guid = FileByHand("serienbrief.txt");
+        var reference = plugIn.GetReference(new DocumentItem { Identifier = guid });
+        var target = Directory.CreateDirectory(Path.Combine(FArchive, "cobra")).FullName;
+        Assert.True(plugIn.SaveDocumentReferenceFiles(reference, target));
+        Assert.Equal("serienbrief.txt", File.ReadAllText(Path.Combine(target, Path.GetFileName(reference.Filename))));
+        Assert.False(plugIn.SaveDocumentReferenceFiles(reference, target));
+        Assert.Null(plugIn.GetStream(guid));
     }
 }

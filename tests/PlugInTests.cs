@@ -131,13 +131,14 @@ public class PlugInTests : IDisposable
         Assert.Equal(new[] { "Öffnen" }, plugIn.ToolbarItems.Select(m => m.Name));
     }
 
-    private string FileByHand(string name)
+    private string FileByHand(string name, string acl = "")
     {
         var file = Path.Combine(Path.GetTempPath(), name);
         File.WriteAllText(file, name);
         var client = new IDNET.COM.ELO.Professional();
         client.PrepareObjectEx(0, 254, 1);
         client.ObjShort = name;
+        client.ObjAcl = acl;
         client.SetObjAttrib(2, "7");
         client.AddPostboxFile(file);
         client.MoveToArchive("#1");
@@ -285,5 +286,46 @@ public class PlugInTests : IDisposable
         Assert.Equal("serienbrief.txt", File.ReadAllText(Path.Combine(target, Path.GetFileName(reference.Filename))));
         Assert.False(plugIn.SaveDocumentReferenceFiles(reference, target));
         Assert.Null(plugIn.GetStream(guid));
+    }
+
+    [Fact]
+    public void DocumentRightsDecideWhatAJobMayDo()
+    {
+        var plugIn = Start(Settings());
+        var readOnly = FileByHand("lesen.txt", "R0");
+        var writeOnly = FileByHand("schreiben.txt", "W0");
+        Assert.False(plugIn.DeleteDocument(readOnly));
+        Assert.Equal("lesen.txt", plugIn.GetDocumentItem(readOnly).Caption);
+        Assert.Equal("", plugIn.GetDocumentItem(writeOnly).Identifier);
+        var readDelete = FileByHand("rd.txt", "RD0");
+        var writeEdit = FileByHand("we.txt", "WE0");
+        var client = new IDNET.COM.ELO.Professional();
+        Assert.Equal(Acl.Read | Acl.Delete, ELOController.GetInstance().CheckACL(client.GetObjFromGuid(readDelete)));
+        Assert.Equal(Acl.Write | Acl.Edit, ELOController.GetInstance().CheckACL(client.GetObjFromGuid(writeEdit)));
+        Assert.Equal(Acl.Error, new ELOController().CheckACL(client.GetObjFromGuid(readOnly)));
+    }
+
+    [Fact]
+    public void LevelJoinsCutPartsAndEmptiesWhenAFieldIsMissing()
+    {
+        var level = new Level();
+        level.AppendLevelPart().Value = "Kunde|";
+        var field = level.AppendLevelPart();
+        field.Typ = Guid.NewGuid();
+        field.Value = " Mueller ";
+        field.CutStart = 2;
+        field.CutEnd = 3;
+        Assert.Equal("Kunde/ell", level.GetEloValue(true));
+        Assert.Equal("Kundeell", level.GetEloValue(true, true));
+        field.CutStart = 5;
+        field.CutEnd = 10;
+        Assert.Equal("Kunde/er", level.GetEloValue(true));
+        field.Value = " ";
+        Assert.Equal("", level.GetEloValue(true));
+        Assert.Equal("Kunde/", level.GetEloValue(false));
+        level.GeLevelPart(0).Value = "a";
+        Assert.Equal("A", level.GetEloValue(false));
+        level.GeLevelPart(0).Value = "";
+        Assert.Equal("Sonstiges", level.GetEloValue(false));
     }
 }

@@ -152,6 +152,7 @@ public class PlugInTests : IDisposable
         var guid = FileByHand("angebot.txt");
         Assert.Equal("angebot.txt", plugIn.GetDocumentItem(guid).Caption);
         Assert.Equal(guid, plugIn.Query(new SearchItem { Caption = "Dokument" }, AdressScope.AllAddresses, new CurrentViewData(), new List<Address>()).Items.Single().Identifier);
+        Assert.Empty(plugIn.Query(new SearchItem { Caption = "Dokument" }, AdressScope.AllAddresses, DateTime.Today.AddDays(1), DateTime.MaxValue, new CurrentViewData(), new List<Address>()).Items);
         Assert.EndsWith(".txt", plugIn.GetFileName(guid));
         Assert.True(plugIn.DeleteDocument(guid));
         Assert.Null(plugIn.GetDocumentItem(guid));

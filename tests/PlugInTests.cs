@@ -263,17 +263,33 @@ public class PlugInTests : IDisposable
                 Find(rename, "txtbox_newName").Text = "Verträge";
                 Click(rename, "Übernehmen");
             }
-            else if (Application.OpenForms.Count == 1 && step++ == 0)
+            else if (form is ChoseDocConfig chose)
             {
+                ((ComboBox)Find(chose, "ChoseConfig")).SelectedIndex = 0;
+                Click(chose, "Übernehmen");
+            }
+            else if (form is LayerInformationDialog layer)
+            {
+                var masks = (ComboBox)Find(layer, "DocELOMasken");
+                masks.SelectedItem = masks.Items.Cast<MaskEntry>().Single(m => m.ID == 0);
+                Click(layer, "OK");
+            }
+            else if (Application.OpenForms.Count == 1 && step == 0)
+            {
+                step++;
                 Find(form, "IndexserverURL").Text = "http://localhost:3/ix";
                 ((NumericUpDown)Find(form, "FieldID")).Value = 200;
                 Click(form, "Neu");
             }
-            else if (Application.OpenForms.Count == 1) Click(form, "OK");
+            else if (Application.OpenForms.Count == 1) Click(form, new[] { "", "Kopieren", "Maske", "OK", "" }[Math.Min(step++, 4)]);
         }, () => Assert.True(plugIn.ShowConfigDialog()));
         var next = Start(plugIn.Settings.ProviderSettings);
         Assert.Contains("http://localhost:3/ix", next.Settings.ProviderSettings);
-        Assert.Contains("Verträge", next.Settings.ProviderSettings);
+        var config = (Configuration)new System.Runtime.Serialization.DataContractSerializer(typeof(Configuration)).ReadObject(System.Xml.XmlReader.Create(new StringReader(next.Settings.ProviderSettings)));
+        Assert.True(config.DocumentConfigurations.TryGetDocumentConfiguration(200, out var copy));
+        Assert.Equal("Verträge", copy.ClassificationName);
+        Assert.Equal("Kunden", copy.References[0].LevelList[0].GeLevelPart(0).Value);
+        Assert.Equal(0, copy.Mask.ID);
     }
 
     [Fact]

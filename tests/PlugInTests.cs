@@ -96,8 +96,9 @@ public class PlugInTests : IDisposable
     [Fact]
     public void UnreadableSettingsFallBackToDefaults()
     {
-        var plugIn = new velneVoPlugIn { Settings = new DmsSettings { ProviderSettings = "<kaputt" } };
+        var plugIn = Start("<kaputt");
         Assert.Equal("<kaputt", plugIn.Settings.ProviderSettings);
+        Assert.Equal("ohne.txt", plugIn.GetDocumentItem(FileByHand("ohne.txt")).Caption);
     }
 
     [Fact]

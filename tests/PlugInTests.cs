@@ -64,13 +64,7 @@ public class PlugInTests : IDisposable
     private static Control Find(Form form, string name) => form.Controls.Find(name, true).Single();
 
     // Clicked after the closer's tick has returned, so a dialog the click opens gets answered too.
-    private static void Click(Form form, string text)
-    {
-        var button = FindAll(form).OfType<Button>().Single(b => b.Text == text);
-        form.BeginInvoke((Action)button.PerformClick);
-    }
-
-    private static IEnumerable<Control> FindAll(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(FindAll(c)));
+    private static void Click(Form form, string name) => form.BeginInvoke((Action)((Button)Find(form, name)).PerformClick);
 
     [Fact]
     public void AddDocumentEndsBehindTheLicenceRefusal()
@@ -256,18 +250,19 @@ public class PlugInTests : IDisposable
     public void ConfigDialogHandsBackItsEditsToTheNextStart()
     {
         var plugIn = Start(Settings());
+        var steps = new[] { "Neu", "Kopieren", "Maske", "OK" };
         int step = 0;
         Answer(form =>
         {
             if (form is RenameDocType rename)
             {
                 Find(rename, "txtbox_newName").Text = "Verträge";
-                Click(rename, "Übernehmen");
+                Click(rename, "btn_Rename");
             }
             else if (form is ChoseDocConfig chose)
             {
                 ((ComboBox)Find(chose, "ChoseConfig")).SelectedIndex = 0;
-                Click(chose, "Übernehmen");
+                Click(chose, "Transfer");
             }
             else if (form is LayerInformationDialog layer)
             {
@@ -275,14 +270,15 @@ public class PlugInTests : IDisposable
                 masks.SelectedItem = masks.Items.Cast<MaskEntry>().Single(m => m.ID == 0);
                 Click(layer, "OK");
             }
-            else if (Application.OpenForms.Count == 1 && step == 0)
+            else if (Application.OpenForms.Count == 1 && step < steps.Length)
             {
-                step++;
-                Find(form, "IndexserverURL").Text = "http://localhost:3/ix";
-                ((NumericUpDown)Find(form, "FieldID")).Value = 200;
-                Click(form, "Neu");
+                if (step == 0)
+                {
+                    Find(form, "IndexserverURL").Text = "http://localhost:3/ix";
+                    ((NumericUpDown)Find(form, "FieldID")).Value = 200;
+                }
+                Click(form, steps[step++]);
             }
-            else if (Application.OpenForms.Count == 1) Click(form, new[] { "", "Kopieren", "Maske", "OK", "" }[Math.Min(step++, 4)]);
         }, () => Assert.True(plugIn.ShowConfigDialog()));
         var next = Start(plugIn.Settings.ProviderSettings);
         Assert.Contains("http://localhost:3/ix", next.Settings.ProviderSettings);

@@ -156,11 +156,21 @@ public class PlugInTests : IDisposable
     [Fact]
     public void AssignedTemplateKeepsItsIdentifierAndTakesNewVersions()
     {
-        var plugIn = Start(Settings());
+        var subject = Guid.NewGuid();
+        var plugIn = Start(Settings((c, d) =>
+        {
+            d.KurzBez.AppendLevelPart().Typ = subject;
+            d.Mask.MaskLinesList[0] = new MaskLine { KeywordID = subject };
+        }));
         var guid = FileByHand("vorlage.txt");
         var reference = plugIn.GetReference(new DocumentItem { Identifier = guid });
-        var item = plugIn.AssignDocumentReference(reference, Field(100), new List<DmsKeyword>(), 1);
+        var keyword = new DmsKeyword { KeywordName = "Betreff", KeywordValue = "Serienbrief", KeywordDef = new KeywordDef { ID = subject } };
+        var item = plugIn.AssignDocumentReference(reference, Field(100), new List<DmsKeyword> { keyword }, 1);
         Assert.True(item.HasDocumentReference);
+        Assert.Equal("Serienbrief", plugIn.GetDocumentItem(guid).Caption);
+        var client = new IDNET.COM.ELO.Professional();
+        client.PrepareObject(client.GetObjFromGuid(guid), 0, 0);
+        Assert.Equal("¶¶Serienbrief", client.GetObjAttrib(0));
         var replacement = Path.Combine(FArchive, "neu.txt");
         File.WriteAllText(replacement, "neu");
         plugIn.ReplaceDokument(reference, replacement);

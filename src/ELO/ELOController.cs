@@ -1470,9 +1470,153 @@ namespace velneVo.ELO
             return retval;
         }
 
+        /// <summary>
+        /// Merges docConfig into an existing object. Hidden text is appended after a ¶, and index
+        /// values are added as multi-index. True only when UpdateObject returns 3.
+        /// </summary>
         private bool ChangeKeywords(int objID, Classification docConfig)
         {
-            return true;
+            bool docChanged = false;
+            #region ELO Integration
+
+            if (!String.IsNullOrWhiteSpace(ELOType))
+            {
+                if (FELOClient != null)
+                {
+                    FELOClient.Dispose();
+                    if (Marshal.IsComObject(FELOClient))
+                    {
+                        Marshal.FinalReleaseComObject(FELOClient);
+                        FELOClient = null;
+                    }
+                }
+                FELOClient = (Professional)CELO.Create(ELOType);
+            }
+
+            int res1 = FELOClient.PrepareObjectEx(objID, 254, docConfig.Mask.ID);
+
+            // Only PrepareObjectEx results 2 and 5 allow the update.
+            if (res1 == 2 || res1 == 5)
+            {
+                FELOClient.ObjMaskNo = docConfig.Mask.ID;
+                FELOClient.ObjMemoInfo = (FELOClient.ObjMemoInfo == null || FELOClient.ObjMemoInfo.Equals(string.Empty) ? docConfig.Mask.HiddenText : String.Format("{0}¶{1}", FELOClient.ObjMemoInfo, docConfig.Mask.HiddenText));
+                FELOClient.ObjShort = docConfig.KurzBez.GetEloValue(false, true);
+
+                if (docConfig.Mask.WriteMemoText) FELOClient.ObjMemo = docConfig.Mask.MemoField.Value;
+
+                if (docConfig.ACLUsers.Count > 0)
+                {
+                    string sACL = string.Empty;
+
+                    foreach (ELOUser elouser in docConfig.ACLUsers)
+                    {
+                        if (!(elouser.ID.Equals(Int32.MinValue) || elouser.ID.Equals(Int32.MaxValue)))
+                        {
+                            if (elouser.IsKey)
+                            {
+                                sACL = string.Format("{0}K{1},", sACL, elouser.ID);
+                            }
+                            else
+                            {
+                                string acl = elouser.ACL.HasFlag(Acl.Read) ? "R" : string.Empty;
+                                if (elouser.ACL.HasFlag(Acl.Delete)) { acl += "D"; }
+                                if (elouser.ACL.HasFlag(Acl.Edit)) { acl += "E"; }
+                                if (elouser.ACL.HasFlag(Acl.Write)) { acl += "W"; }
+                                acl = String.Concat(acl, elouser.ID);
+                                sACL = String.Format("{0}{1},", sACL, acl);
+                            }
+                        }
+                        else
+                        {
+                            //Aktueller Benutzer
+                            if (!elouser.IsKey && elouser.ID.Equals(Int32.MinValue))
+                            {
+                                int activeUserID = FELOClient.ActiveUserId;
+
+                                string acl = elouser.ACL.HasFlag(Acl.Read) ? "R" : string.Empty;
+                                if (elouser.ACL.HasFlag(Acl.Delete)) { acl += "D"; }
+                                if (elouser.ACL.HasFlag(Acl.Edit)) { acl += "E"; }
+                                if (elouser.ACL.HasFlag(Acl.Write)) { acl += "W"; }
+                                acl = String.Concat(acl, activeUserID);
+                                sACL = String.Format("{0}{1},", sACL, acl);
+                            }
+                            else
+                            {
+                                // Unlike PutDocument(string, ...), groups are expanded here for both
+                                // client types.
+                                if (!elouser.IsKey)
+                                {
+                                    //Meine Gruppen
+                                    foreach (var item in FCobraContext.GroupsOfUser)
+                                    {
+                                        if (FConfiguration.UserGroupPairings.ContainsKey(item.Longname))
+                                        {
+                                            try
+                                            {
+                                                ELOUser iGroup = FConfiguration.UserGroupPairings[item.Longname];
+                                                if (iGroup != null)
+                                                {
+                                                    string acl = elouser.ACL.HasFlag(Acl.Read) ? "R" : string.Empty;
+                                                    if (elouser.ACL.HasFlag(Acl.Delete)) { acl += "D"; }
+                                                    if (elouser.ACL.HasFlag(Acl.Edit)) { acl += "E"; }
+                                                    if (elouser.ACL.HasFlag(Acl.Write)) { acl += "W"; }
+                                                    acl = String.Concat(acl, iGroup.ID);
+                                                    sACL = String.Format("{0}{1},", sACL, acl);
+                                                }
+                                            }
+                                            catch (Exception ex)
+                                            {
+                                                FLogger.Error("Beim Setzen der ACL ist ein Fehler aufgetreten. " + item.Longname, ex);
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+
+                    if (sACL.EndsWith(",")) sACL = sACL.Substring(0, sACL.Length - 1);
+                    FELOClient.ObjAcl = sACL;
+                }
+
+                for (int no = 0; no < MaxFieldNo; no++)
+                {
+                    if (docConfig.Mask.MaskLinesList[no] != null)
+                    {
+                        string objAttribValue = FELOClient.GetObjAttrib(no);
+
+                        // The check is a substring match, so a value already contained in the field,
+                        // even as part of a longer term, is not added again.
+                        if (objAttribValue != null && docConfig.Mask.MaskLinesList[no].Value != null && !objAttribValue.Contains(docConfig.Mask.MaskLinesList[no].Value))
+                        {
+                            if (!objAttribValue.Equals(String.Empty))
+                                objAttribValue = String.Format("¶¶{0}¶{1}", objAttribValue, docConfig.Mask.MaskLinesList[no].Value); //Registermaske, dh. ¶¶Begriff1¶Begriff2
+                            else
+                                if (!docConfig.Mask.MaskLinesList[no].Value.Equals(String.Empty))
+                                objAttribValue = String.Format("¶¶{0}", docConfig.Mask.MaskLinesList[no].Value);
+                            else
+                                objAttribValue = string.Empty;
+                        }
+
+                        // The field is written back even when unchanged.
+                        res1 = FELOClient.SetObjAttrib(no, objAttribValue);
+                        if (res1 != 1)
+                            FLogger.Error(String.Format("Der Indexwert des Dokumentes {0} konnte nicht gesetzt werden. SetObjAttrib={1}", objID, res1));
+                    }
+                }
+
+                res1 = FELOClient.UpdateObject();
+                if (res1 == 3)
+                {
+                    docChanged = true;
+                }
+                else
+                    FLogger.Error(String.Format("Die Änderungen des Dokuments {0} konnten nicht gespeichert werden. UpdateObject={1}", objID, res1));
+            }
+
+            #endregion
+
+            return docChanged;
         }
 
         /// <summary>

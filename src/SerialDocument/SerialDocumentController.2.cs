@@ -510,9 +510,9 @@ namespace velneVo.SerialDocument
             {
               if (pLevel.UseMask)
               {
-                // The bound is exclusive, unlike the main mask loop above, so the field at index
-                // MaxFieldNo is not filled for path masks.
-                for (int i = 0; i < ELOController.MaxFieldNo; i++)
+                // The bound is inclusive, like the main mask loop above, so the field at index
+                // MaxFieldNo is filled for path masks too.
+                for (int i = 0; i <= ELOController.MaxFieldNo; i++)
                 {
                   MaskLine mPfadLine = pLevel.Mask.MaskLinesList[i];
                   if (mPfadLine != null)

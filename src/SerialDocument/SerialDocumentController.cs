@@ -679,11 +679,11 @@ namespace velneVo.SerialDocument
 							if (curLevel != null)
 							{
 								// Level masks are filled from keywords only, without the derived
-								// fallbacks of the main mask. This loop stops before index
-								// MaxFieldNo.
+								// fallbacks of the main mask. Like the main mask loop, this loop
+								// includes index MaxFieldNo.
 								if (curLevel.UseMask)
 								{
-									for (int i = 0; i < ELOController.MaxFieldNo; i++)
+									for (int i = 0; i <= ELOController.MaxFieldNo; i++)
 									{
 										var curMaskLine = curLevel.Mask.MaskLinesList[i];
 

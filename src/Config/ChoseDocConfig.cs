@@ -26,7 +26,8 @@ namespace velneVo.Config
 			// 
 			// Transfer
 			// 
-			this.Transfer.DialogResult = DialogResult.OK;
+			// No DialogResult of its own, so the dialog stays open until a configuration is chosen.
+			this.Transfer.DialogResult = DialogResult.None;
 			this.Transfer.Location = new System.Drawing.Point(161, 39);
 			this.Transfer.Name = "Transfer";
 			this.Transfer.Size = new System.Drawing.Size(75, 23);
@@ -91,6 +92,7 @@ namespace velneVo.Config
 				velneVo.ELO.Classification dc = (velneVo.ELO.Classification)ChoseConfig.SelectedItem;
 				if (dc != null) {
 					FConfigID = dc.ID;
+					this.DialogResult = DialogResult.OK;
 					this.Close();
 				}
 			} else {

@@ -335,9 +335,8 @@ namespace velneVo.Config
         public bool IndexserverUseSSO { get; set; }
 
         /// <summary>
-        /// This field is a separate data member from IndexserverPassword, so a serialized
-        /// configuration carries the password twice: once encrypted through this field and once
-        /// through the property getter.
+        /// The only data member for the password, so a serialized configuration carries it
+        /// encrypted alone.
         /// </summary>
         [DataMember]
         private string indexserverPassword;
@@ -351,11 +350,10 @@ namespace velneVo.Config
         /// <remarks>
         /// Used for legacy connection string to not break user connections
         /// </remarks>
-        [DataMember]
         public string IndexserverPassword
         {
             // The backing field holds only the encrypted form; every read decrypts it and every
-            // write encrypts it, so serializers that go through the field see ciphertext while
+            // write encrypts it, so serializers, which go through the field, see ciphertext while
             // callers of this property see plain text.
             get { return PlugInParameters.Decrypt(indexserverPassword); }
             set { indexserverPassword = PlugInParameters.Encrypt(value); }

@@ -11,6 +11,7 @@ namespace velneVo.Config
         private readonly List<CobraField> FListKeywordDefs;
         private ELOController FELO;
         private bool FStart;
+        private MaskLine[] FSavedLines;
 
         public LayerInformationDialog()
         {
@@ -26,6 +27,7 @@ namespace velneVo.Config
             {
                 LayerConfig = new Mask();
             }
+            FSavedLines = (MaskLine[])LayerConfig.MaskLinesList.Clone();
 
             FListKeywordDefs = keywordList;
             if (FListKeywordDefs == null)
@@ -154,9 +156,9 @@ namespace velneVo.Config
             DocGridKeywordsColumnCobra.ValueMember = "Guid";             //GUID cobra поля
             DocGridKeywordsColumnCobra.DisplayMember = "Name";  
           }
-          catch(Exception)
+          catch(Exception ex)
           {
-
+            MessageBox.Show("Die Felder der ELO Maske konnten nicht geladen werden. " + ex.Message);
           }
         }
 
@@ -170,8 +172,9 @@ namespace velneVo.Config
 
         private void Cancel_Click(object sender, EventArgs e)
         {
-            // Lines already cleared by a mask switch stay cleared, since LayerConfig may be the
-            // caller's own object.
+            // LayerConfig may be the caller's own object, so lines cleared by a mask switch are
+            // given back.
+            if (FSavedLines != null) LayerConfig.MaskLinesList = FSavedLines;
             Close();
         }
 

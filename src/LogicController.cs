@@ -171,35 +171,36 @@ namespace velneVo
         protected bool ReadTobitSoftwareLinkInfos( string filename, out String shortdescription )
         {
             shortdescription = "";
+            RegistryKey rootRegkey = null;
             try
             {
                 FLogger.Debug("Read Tobit-Regs 1");
-                RegistryKey rootRegkey = Registry.CurrentUser;
+                rootRegkey = Registry.CurrentUser;
                 FLogger.Debug("Read Tobit-Regs 2");
                 if (!rootRegkey.GetSubKeyNames().Contains("Software"))
                 {
                     return false; 
                 }
                 FLogger.Debug("Read Tobit-Regs 3");
-                rootRegkey = rootRegkey.OpenSubKey("Software");    
+                using (RegistryKey parentKey = rootRegkey) rootRegkey = parentKey.OpenSubKey("Software");    
                 if (!rootRegkey.GetSubKeyNames().Contains("dorvorix"))
                 {
                   return false;
                 }
                 FLogger.Debug("Read Tobit-Regs 4");
-                rootRegkey = rootRegkey.OpenSubKey("dorvorix");    
+                using (RegistryKey parentKey = rootRegkey) rootRegkey = parentKey.OpenSubKey("dorvorix");    
                 if (!rootRegkey.GetSubKeyNames().Contains("cobra Link for TobitSoftware"))
                 {
                  return false;
                 }
                 FLogger.Debug("Read Tobit-Regs 5");
-                rootRegkey = rootRegkey.OpenSubKey("cobra Link for TobitSoftware");    
+                using (RegistryKey parentKey = rootRegkey) rootRegkey = parentKey.OpenSubKey("cobra Link for TobitSoftware");    
                 if (!rootRegkey.GetSubKeyNames().Contains("2013"))
                 {
                  return false;
                 }
                 FLogger.Debug("Read Tobit-Regs 6");
-                rootRegkey = rootRegkey.OpenSubKey("2013");
+                using (RegistryKey parentKey = rootRegkey) rootRegkey = parentKey.OpenSubKey("2013");
                 FLogger.Debug("Read Tobit-Regs 7: "+rootRegkey.GetValue("Mailfile"));
                 FLogger.Debug("Read Tobit-Regs 7: " + System.IO.Path.GetFileName(filename));
                 if (rootRegkey.GetValue("Mailfile").ToString() == System.IO.Path.GetFileName(filename))
@@ -223,6 +224,11 @@ namespace velneVo
             {
                 FLogger.Error("velnevo -> Fehler beim Auslesen der Daten aus TobitSoftware Link for cobra",ex);
                 return false;
+            }
+            finally
+            {
+                // Each opened subkey is closed once it is read; the root key is left as it is.
+                rootRegkey?.Close();
             }
         }	
 

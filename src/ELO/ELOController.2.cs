@@ -330,10 +330,10 @@ namespace velneVo.ELO
                                 item.Suffix = String.Empty;
                             }
                             item.SetValue("Dokument", FELOClient.ObjShort);
-                            // DateTime.Parse uses the current culture and throws if the client
-                            // returns an empty or unparsable date.
-                            item.SetValue("Dokumentendatum", DateTime.Parse(FELOClient.ObjXDate));
-                            item.SetValue("Ablagedatum", DateTime.Parse(FELOClient.ObjIDate));
+                            // Dates are parsed in the current culture; an empty or unparsable date
+                            // is left out.
+                            if (DateTime.TryParse(FELOClient.ObjXDate, out DateTime docDate)) item.SetValue("Dokumentendatum", docDate);
+                            if (DateTime.TryParse(FELOClient.ObjIDate, out DateTime arcDate)) item.SetValue("Ablagedatum", arcDate);
                             // Each non-empty field name of the loaded object becomes a result
                             // column holding that field's value.
                             for (int iFields = 0; iFields < ELOController.MaxFieldNo; iFields++)
@@ -559,9 +559,9 @@ namespace velneVo.ELO
             }
             else
             {
-              // Set to the folder id first. It is replaced by the document's object id once filing
-              // succeeds.
-              workId = structureLevelCount;
+              // The moved document's id, or -1 until filing succeeds and the new document's object
+              // id replaces it, so later references never link the folder.
+              workId = oldObjId.Equals(int.MinValue) ? -1 : oldObjId;
 
               if (oldObjId.Equals(int.MinValue))
               {
@@ -705,8 +705,7 @@ namespace velneVo.ELO
 
       // PrepareObjectEx(0, 254, maskId) prepares a new object with the given mask.
       int i = FELOClient.PrepareObjectEx(0, 254, docConfig.Mask.ID); //Maske vordefiniert
-      // Proceeds for any positive result and for -5, -6 or -7. Index fields and the postbox step
-      // below run even when this check fails.
+      // Proceeds for any positive result and for -5, -6 or -7. Otherwise nothing is filed.
       if (!(i <= 0 && i != -6 && i != -5) || i == -7)
       {
         FELOClient.ObjMemoInfo = docConfig.Mask.HiddenText;
@@ -802,6 +801,11 @@ namespace velneVo.ELO
             if (sACL.EndsWith(",")) { sACL = sACL.Substring(0, sACL.Length - 1); }
             FELOClient.ObjAcl = sACL;
         }
+      }
+      else
+      {
+        FLogger.Error(String.Format("Das Dokument {0} konnte nicht vorbereitet werden. PrepareObjectEx={1}", filename, i));
+        return sFileId;
       }
 
       for (int no = 0; no < MaxFieldNo; no++)
@@ -1271,7 +1275,7 @@ namespace velneVo.ELO
       if (FListKeyforms == null)
       {
         FListKeyforms = LoadKeyforms();
-        FListKeyforms.Sort(MaskEntry.compare);
+        FListKeyforms?.Sort(MaskEntry.compare);
       }
       return FListKeyforms;
     }
@@ -1281,7 +1285,7 @@ namespace velneVo.ELO
       if (FListKeyformsOrdner == null)
       {
         FListKeyformsOrdner = LoadKeyFormsOrdner();
-        FListKeyformsOrdner.Sort(MaskEntry.compare);
+        FListKeyformsOrdner?.Sort(MaskEntry.compare);
       }
       return FListKeyformsOrdner;
     }
@@ -1426,8 +1430,8 @@ namespace velneVo.ELO
     }
 
     /// <summary>
-    /// Writes index data into the folders just created or found. objIDs must be parallel to
-    /// LevelList, because counter also advances over null levels.
+    /// Writes index data into the folders just created or found. counter advances only over
+    /// non-null levels, as objIDs holds one entry for each of them.
     /// </summary>
     private void ChangeStructureInformation(Reference refConfig, string[] objIDs)
     {
@@ -1450,9 +1454,9 @@ namespace velneVo.ELO
         int counter = -1;
         foreach (var item in refConfig.LevelList)
         {
-            counter++;
             if (item != null)
             {
+                counter++;
                 // Levels without a mask keep their folder untouched.
                 if (!item.UseMask) continue;
                 int id = int.MinValue;
@@ -1753,7 +1757,7 @@ namespace velneVo.ELO
                     }
                     else
                     {
-                        workId = structureLevelCount;
+                        workId = -1;
 
                         FLogger.Info("Dokument ablegen: ParentID=" + structureLevelCount);
                         identifier = PutDocument(line, structureLevelCount, docConfig);
@@ -1997,12 +2001,12 @@ namespace velneVo.ELO
                 {
                     string objAttribValue = FELOClient.GetObjAttrib(no);
 
-                    // The check is a substring match, so a value already contained in the field,
-                    // even as part of a longer term, is not added again.
-                    if (objAttribValue != null && docConfig.Mask.MaskLinesList[no].Value != null && !objAttribValue.Contains(docConfig.Mask.MaskLinesList[no].Value))
+                    // The value is compared with each ¶-separated term of the field, so a value that is
+                    // already one of its terms, or empty, is not added again.
+                    if (objAttribValue != null && docConfig.Mask.MaskLinesList[no].Value != null && !(docConfig.Mask.MaskLinesList[no].Value.Equals(String.Empty) || objAttribValue.Split('¶').Contains(docConfig.Mask.MaskLinesList[no].Value)))
                     {
                         if (!objAttribValue.Equals(String.Empty))
-                            objAttribValue = String.Format("¶¶{0}¶{1}", objAttribValue, docConfig.Mask.MaskLinesList[no].Value); //Registermaske, dh. ¶¶Begriff1¶Begriff2
+                            objAttribValue = String.Format(objAttribValue.StartsWith("¶¶") ? "{0}¶{1}" : "¶¶{0}¶{1}", objAttribValue, docConfig.Mask.MaskLinesList[no].Value); //Registermaske, dh. ¶¶Begriff1¶Begriff2
                         else
                             if (!docConfig.Mask.MaskLinesList[no].Value.Equals(String.Empty))
                             objAttribValue = String.Format("¶¶{0}", docConfig.Mask.MaskLinesList[no].Value);
@@ -2053,8 +2057,8 @@ namespace velneVo.ELO
 
         if (FELOClient != null)
         {
-            // Every doubled backslash is collapsed, including a leading "\\" of a network path.
-            filename = filename.Replace(@"\\", @"\");
+            // Every doubled backslash is collapsed, except the leading "\\" of a network path.
+            filename = (filename.StartsWith(@"\\") ? @"\" : "") + filename.Replace(@"\\", @"\");
             int res = FELOClient.CheckIn(filename);
             // Any positive CheckIn result counts as success.
             checkedIn = (res > 0);

@@ -307,10 +307,11 @@ namespace velneVo.ELO
                                 }
                                 // The three fixed keys are set before the index fields, so an
                                 // index field with the same name would overwrite them. Both dates
-                                // are parsed with DateTime.Parse in the current culture.
+                                // are parsed in the current culture; a date that does not parse is
+                                // left out.
                                 item.SetValue("Dokument", FELOClient.ObjShort);
-                                item.SetValue("Dokumentendatum", DateTime.Parse(FELOClient.ObjXDate));
-                                item.SetValue("Ablagedatum", DateTime.Parse(FELOClient.ObjIDate));
+                                if (DateTime.TryParse(FELOClient.ObjXDate, out DateTime docDate)) item.SetValue("Dokumentendatum", docDate);
+                                if (DateTime.TryParse(FELOClient.ObjIDate, out DateTime arcDate)) item.SetValue("Ablagedatum", arcDate);
                                 // Every attribute position with a non-empty field name is copied
                                 // under that name, so the keys of an item depend on the mask of
                                 // its hit.
@@ -414,7 +415,7 @@ namespace velneVo.ELO
         public bool DoArchive(string newFileName, int oldObjId, Classification docConfig, out string identifier, out string shortdecription)
         {
             bool retval = false;
-            // Holds the folder of reference 0 and, after a successful filing, the new document's
+            // Holds the moved object's ID or, after a successful filing, the new document's
             // object ID, which later references link to.
             int parentObjId = 0;
 
@@ -533,10 +534,11 @@ namespace velneVo.ELO
                             }
                             else
                             {
-                                // From here parentObjId holds the folder ID. It is replaced by the
-                                // document's own ID once filing succeeds, so the references built
-                                // in later iterations link the document and not the folder.
-                                parentObjId = retcode;
+                                // From here parentObjId holds the moved object's ID, or -1 until
+                                // a new document has been filed and its own ID is known, so the
+                                // references built in later iterations link the document and
+                                // never the folder.
+                                parentObjId = oldObjId.Equals(int.MinValue) ? -1 : oldObjId;
                                 //Dokument ablegen
                                 if (oldObjId.Equals(int.MinValue))
                                 {
@@ -888,6 +890,11 @@ namespace velneVo.ELO
                     FELOClient.ObjAcl = acl;
                 }
             }
+            else
+            {
+                FLogger.Error($"Das Dokument {filename} konnte nicht vorbereitet werden. PrepareObjectEx={retCode}");
+                return retval;
+            }
 
             // Index values are set for positions 0 to MaxFieldNo - 1 whose mask line is not null.
             // A rejected value is logged, and filing continues.
@@ -1003,15 +1010,15 @@ namespace velneVo.ELO
                 FELOClient = (Professional)CELO.Create(ELOType);
             }
 
-            // index counts null levels too, so objIDs is read at the level's position in
-            // LevelList.
+            // index counts only the non-null levels, since the path and so objIDs hold one entry
+            // for each of them.
             int index = -1;
             foreach (var level in refConfig.LevelList)
             {
-                index++;
-
                 if (level != null)
                 {
+                    index++;
+
                     if (level.UseMask)
                     {
                         int objID = int.MinValue;
@@ -1299,7 +1306,9 @@ namespace velneVo.ELO
                             }
                             else
                             {
-                                parentObjId = retcode;
+                                // -1 until the document is filed, so a failed filing links
+                                // nothing into the later references.
+                                parentObjId = -1;
                                 //Dokument ablegen
                                 FLogger.Info("Dokument ablegen: ParentID=" + retcode);
                                 identifier = PutDocument(line, retcode, docConfig);
@@ -1585,12 +1594,12 @@ namespace velneVo.ELO
                     {
                         string objAttribValue = FELOClient.GetObjAttrib(no);
 
-                        // The check is a substring match, so a value already contained in the field,
-                        // even as part of a longer term, is not added again.
-                        if (objAttribValue != null && docConfig.Mask.MaskLinesList[no].Value != null && !objAttribValue.Contains(docConfig.Mask.MaskLinesList[no].Value))
+                        // The value is compared with each ¶-separated term of the field, so a value that is
+                        // already one of its terms, or empty, is not added again.
+                        if (objAttribValue != null && docConfig.Mask.MaskLinesList[no].Value != null && !(docConfig.Mask.MaskLinesList[no].Value.Equals(String.Empty) || objAttribValue.Split('¶').Contains(docConfig.Mask.MaskLinesList[no].Value)))
                         {
                             if (!objAttribValue.Equals(String.Empty))
-                                objAttribValue = String.Format("¶¶{0}¶{1}", objAttribValue, docConfig.Mask.MaskLinesList[no].Value); //Registermaske, dh. ¶¶Begriff1¶Begriff2
+                                objAttribValue = String.Format(objAttribValue.StartsWith("¶¶") ? "{0}¶{1}" : "¶¶{0}¶{1}", objAttribValue, docConfig.Mask.MaskLinesList[no].Value); //Registermaske, dh. ¶¶Begriff1¶Begriff2
                             else
                                 if (!docConfig.Mask.MaskLinesList[no].Value.Equals(String.Empty))
                                 objAttribValue = String.Format("¶¶{0}", docConfig.Mask.MaskLinesList[no].Value);
@@ -1644,8 +1653,8 @@ namespace velneVo.ELO
             if (FELOClient != null)
             {
                 // Each pair of backslashes collapses to one, so C:\Temp\\a.docx becomes
-                // C:\Temp\a.docx.
-                filename = filename.Replace(@"\\", @"\");
+                // C:\Temp\a.docx; the leading \\ of a network path stays.
+                filename = (filename.StartsWith(@"\\") ? @"\" : "") + filename.Replace(@"\\", @"\");
                 int retcode = FELOClient.CheckIn(filename);
 
                 retval = retcode > 0;
@@ -2190,7 +2199,7 @@ namespace velneVo.ELO
             if (FListKeyforms == null)
             {
                 FListKeyforms = LoadKeyforms();
-                FListKeyforms.Sort(MaskEntry.compare);
+                FListKeyforms?.Sort(MaskEntry.compare);
             }
             return FListKeyforms;
         }
@@ -2215,7 +2224,7 @@ namespace velneVo.ELO
                 if (FListKeyformsOrdner == null)
                 {
                     FListKeyformsOrdner = LoadKeyFormsOrdner();
-                    FListKeyformsOrdner.Sort(MaskEntry.compare);
+                    FListKeyformsOrdner?.Sort(MaskEntry.compare);
                 }
                 return FListKeyformsOrdner;
             }

@@ -196,6 +196,7 @@ namespace velneVo.ELO
                                     if (maskLine != null)
                                     {
                                         var objKey = new ObjKey() { id = j, data = new string[] { maskLine.Value } };
+                                        objKeyList.Add(objKey);
                                         
                                         this.FLogger.Info(string.Format("Ablagepfadmaske Feld: Level={0}, Feld={1}, Wert={2}, Name={3}", i, j, maskLine.Value, maskLine.KeywordName != null ? maskLine.KeywordName : string.Empty));
                                     }
@@ -299,8 +300,8 @@ namespace velneVo.ELO
             {
                 // When an existing document is refiled, its old references are removed first, so
                 // that only the paths built below remain.
-                if((oldGUID != null) && !oldGUID.Equals(string.Empty))
-                    this.DeleteAllRefs(Convert.ToInt32(oldGUID));
+                if((oldGUID != null) && !oldGUID.Equals(string.Empty) && this.FindDocument(oldGUID, out int oldObjId))
+                    this.DeleteAllRefs(oldObjId);
 
                 int i = -1;
                 foreach(Reference reference in docConfig.References)
@@ -365,7 +366,7 @@ namespace velneVo.ELO
 
                 if((doc != null) && (doc.sord != null) && doc.sord.parentIds.Length > 1)
                 {
-                    for (int i = 1; i < doc.sord.parentIds.Length - 1; i++)
+                    for (int i = 1; i < doc.sord.parentIds.Length; i++)
                     {
                         if (!this.FIx.Ix.deleteSord(doc.sord.parentIds[i], doc.sord.guid, LockC.NO, null))
                             this.FLogger.Error("Beim Löschen der Referenz " + doc.sord.parentIds[i] + " des Dokuments " + doc.sord.guid + " ist ein Fehler aufgetreten.");
@@ -428,6 +429,7 @@ namespace velneVo.ELO
                             var item = new AclItem();
                             item.id = aclElement.ID;
                             item.type = 10;
+                            listAcl.Add(item);
                         }
                         else
                             listAcl.Add(CreateELOACLItem(aclElement.ACL, aclElement.ID, false));
@@ -515,7 +517,7 @@ namespace velneVo.ELO
             return false;
         }
 
-        public bool ReadDocumentValues(int objID, Mask docValues)
+        public bool ReadDocumentValues(int objID, out Mask docValues)
         {
             bool retValue = false;
 
@@ -548,7 +550,7 @@ namespace velneVo.ELO
 
         }
 
-        public bool ReadDocumentValues(int objID, Classification docValues)
+        public bool ReadDocumentValues(int objID, out Classification docValues)
         {
             bool retValue = false;
 
@@ -596,6 +598,7 @@ namespace velneVo.ELO
                     var findInfo = new FindInfo();
 
                     findInfo.findByIndex = new FindByIndex();
+                    findInfo.findOptions = new FindOptions();
 
                     // Date range search: the from and to dates are joined by the server's range
                     // delimiter into a single xDateIso condition.
@@ -770,9 +773,9 @@ namespace velneVo.ELO
         }
 
         /// <summary>
-        /// Maps a CRM access flag set to one archive ACL entry. Flags are tested in the order Read,
-        /// Write, Edit, Delete, List, and each match replaces access, so only the last match
-        /// remains. For example, Read|Write gives 2, and Read|List gives 16.
+        /// Maps a CRM access flag set to one archive ACL entry. Each flag that is set adds its
+        /// access bit: Read 1, Write 2, Delete 4, Edit 8, List 16. For example, Read|Write gives 3,
+        /// and Read|List gives 17.
         /// </summary>
         private AclItem CreateELOACLItem(Cobra.Common.UserManagement.Acl acl, int userId, bool isGroup)
         {
@@ -781,23 +784,23 @@ namespace velneVo.ELO
 
             if (acl.HasFlag(Cobra.Common.UserManagement.Acl.Read))
             {
-                result.access = 1;
+                result.access |= 1;
             }
             if (acl.HasFlag(Cobra.Common.UserManagement.Acl.Write))
             {
-                result.access = 2;
+                result.access |= 2;
             }
             if (acl.HasFlag(Cobra.Common.UserManagement.Acl.Edit))
             {
-                result.access = 8;
+                result.access |= 8;
             }
             if (acl.HasFlag(Cobra.Common.UserManagement.Acl.Delete))
             {
-                result.access = 4;
+                result.access |= 4;
             }
             if (acl.HasFlag(Cobra.Common.UserManagement.Acl.List))
             {
-                result.access = 16;
+                result.access |= 16;
             }
 
             // Type 0 marks a group entry and type 1 a user entry.
@@ -875,7 +878,7 @@ namespace velneVo.ELO
                                         
                     if(doc.sord.objKeys == null)
                     {
-                        doc.sord.objKeys = new ObjKey[1];
+                        doc.sord.objKeys = new ObjKey[0];
                     }
 
                     for (int i = 0; i < ELOController.MaxFieldNo; i++)
@@ -886,12 +889,11 @@ namespace velneVo.ELO
 
                             try
                             {
-                                // First throws when no key with this id exists; the loop then
-                                // stops, so later fields stay unchanged.
+                                // First throws when no key with this id exists; objKey then stays
+                                // null and a new key is added below.
                                 objKey = doc.sord.objKeys.First(item => item.id.Equals(i));
                             }
                             catch (Exception) {
-                                break;
                             }
 
                             if (objKey != null)
@@ -918,6 +920,7 @@ namespace velneVo.ELO
                                 objKey.id = i;
                                 objKey.data = new string[1];
                                 objKey.data[0] = docConfig.Mask.MaskLinesList[i].Value;
+                                doc.sord.objKeys = doc.sord.objKeys.Concat(new[] { objKey }).ToArray();
                             }
                         }
                     }
@@ -1318,7 +1321,9 @@ namespace velneVo.ELO
                             }
                             else
                             {
-                                lastObjId = parentId;
+                                // A moved document is linked by its own id; a new one once it
+                                // has been filed.
+                                lastObjId = oldObjId.Equals(int.MinValue) ? -1 : oldObjId;
                                 if (oldObjId.Equals(int.MinValue))
                                 {
 
@@ -1331,9 +1336,9 @@ namespace velneVo.ELO
 
                                     if (retValue)
                                     {
-                                        // lastObjId switches from the folder id to the new
-                                        // document's object id, so later references link the
-                                        // document itself.
+                                        // lastObjId switches from -1 to the new document's
+                                        // object id, so later references link the document
+                                        // itself.
                                         this.FindDocument(identifier, out lastObjId);
                                         this.FLogger.Info("Dokument ablegen: ObjektID=" + lastObjId);
                                     }
@@ -1423,7 +1428,7 @@ namespace velneVo.ELO
 
         /// <summary>
         /// Writes the index data of each masked level into the folder created for it, pairing
-        /// objIDs and levels by position. A folder with a different mask is switched to the level
+        /// objIDs and the non-null levels by position. A folder with a different mask is switched to the level
         /// mask first. A failure on one folder is logged and the remaining levels go on.
         /// </summary>
         private void ChangeStructureInformation(Reference refConfig, string[] objIDs)
@@ -1434,10 +1439,10 @@ namespace velneVo.ELO
             int i = -1;
             foreach (Level level in refConfig.LevelList)
             {
-                i += 1;
-
                 if (level != null)
                 {
+                    i += 1;
+
                     if (level.UseMask)
                     {
                         int id = int.MinValue;
@@ -1453,7 +1458,7 @@ namespace velneVo.ELO
 
                             if (!structureElement.mask.Equals(level.Mask.ID))
                             {
-                               this.FIx.Ix.changeSordMask(structureElement, level.Mask.ID.ToString(), EditInfoC.mbAll);
+                               structureElement = this.FIx.Ix.changeSordMask(structureElement, level.Mask.ID.ToString(), EditInfoC.mbAll).sord;
                             }
 
                             int j = -1;
@@ -1473,12 +1478,12 @@ namespace velneVo.ELO
                                         {
                                             if (structureElement.objKeys[j].data[0].StartsWith("¶¶"))
                                                 if (!structureElement.objKeys[j].data[0].Equals("¶¶"))
-                                                    structureElement.objKeys[j].data[0] = (structureElement.objKeys[j].data[0] + "¶" + line.Value) != null ? line.Value : string.Empty;
+                                                    structureElement.objKeys[j].data[0] = structureElement.objKeys[j].data[0] + "¶" + (line.Value != null ? line.Value : string.Empty);
                                                 else
-                                                    structureElement.objKeys[j].data[0] = (structureElement.objKeys[j].data[0] + line.Value) != null ? line.Value : string.Empty;
+                                                    structureElement.objKeys[j].data[0] = structureElement.objKeys[j].data[0] + (line.Value != null ? line.Value : string.Empty);
                                             else
                                             {
-                                                structureElement.objKeys[j].data[0] = ("¶¶" + structureElement.objKeys[j].data[0] + "¶" + line.Value) != null ? line.Value : string.Empty;
+                                                structureElement.objKeys[j].data[0] = "¶¶" + structureElement.objKeys[j].data[0] + "¶" + (line.Value != null ? line.Value : string.Empty);
                                             }
                                             
                                         }
@@ -1570,14 +1575,15 @@ namespace velneVo.ELO
         }
 
         /// <summary>
-        /// Loads and caches the mask list on first use. Later calls return the cached list.
+        /// Loads and caches the mask list on first use. Later calls return the cached list; when
+        /// loading fails, null is returned and the next call loads again.
         /// </summary>
         public List<MaskEntry> Keyforms()
         {
             if (FListKeyforms == null)
             { 
                 FListKeyforms = LoadKeyForms();
-                FListKeyforms.Sort(MaskEntry.compare);
+                FListKeyforms?.Sort(MaskEntry.compare);
             }
 
             return FListKeyforms;
@@ -1610,6 +1616,7 @@ namespace velneVo.ELO
                         var xDoc = this.FIx.Ix.checkoutSord(refID, EditInfoC.mbSord, LockC.NO).sord;
                         identifier = xDoc.guid;
                         this.FIx.Ix.checkinSord(xDoc, SordC.mbAll, LockC.NO);
+                        retValue = true;
                     }                     
                     else
                         this.FLogger.Error("Der Link zur Referenz konnte nicht gefunden werden. CollectLinks=" + links.ToString());

@@ -101,11 +101,11 @@ namespace velneVo.ELO
         }
 
         /// <summary>
-        /// Positions above the last slot are ignored.
+        /// Positions out of range are ignored.
         /// </summary>
         public void ClearMaskLine(int position)
         {
-            if (position > MaskLinesList.Length - 1) return;
+            if (position < 0 || position > MaskLinesList.Length - 1) return;
             MaskLinesList[position] = null;
         }
     }

@@ -61,6 +61,8 @@ public class PlugInTests : IDisposable
         try { job(); } finally { DialogCloser.Answer = null; }
     }
 
+    private static Configuration Read(string settings) => (Configuration)new System.Runtime.Serialization.DataContractSerializer(typeof(Configuration)).ReadObject(System.Xml.XmlReader.Create(new StringReader(settings)));
+
     private static Control Find(Form form, string name) => form.Controls.Find(name, true).Single();
 
     // Clicked after the closer's tick has returned, so a dialog the click opens gets answered too.
@@ -99,7 +101,8 @@ public class PlugInTests : IDisposable
     public void SettingsPasswordIsStoredEncrypted()
     {
         var xml = Settings((c, d) => c.IndexserverPassword = "geheim");
-        Assert.DoesNotContain(">geheim<", xml.Replace("<IndexserverPassword>geheim</IndexserverPassword>", ""));
+        Assert.DoesNotContain("geheim", xml);
+        Assert.Equal("geheim", Read(xml).IndexserverPassword);
         Assert.Equal("geheim", PlugInParameters.Decrypt(PlugInParameters.Encrypt("geheim")));
     }
 
@@ -161,6 +164,10 @@ public class PlugInTests : IDisposable
         {
             d.KurzBez.AppendLevelPart().Typ = subject;
             d.Mask.MaskLinesList[0] = new MaskLine { KeywordID = subject };
+            var folder = d.References[0].LevelList[0];
+            folder.Mask = new Mask { ID = 1 };
+            folder.Mask.MaskLinesList[ELOController.MaxFieldNo] = new MaskLine { KeywordID = subject };
+            d.References[0].LevelList.Insert(0, null);
         }));
         var guid = FileByHand("vorlage.txt");
         var reference = plugIn.GetReference(new DocumentItem { Identifier = guid });
@@ -171,6 +178,13 @@ public class PlugInTests : IDisposable
         var client = new IDNET.COM.ELO.Professional();
         client.PrepareObject(client.GetObjFromGuid(guid), 0, 0);
         Assert.Equal("¶¶Serienbrief", client.GetObjAttrib(0));
+        client.PrepareObject(client.LookupIndex("¶Kunden"), 0, 0);
+        Assert.Equal("Serienbrief", client.GetObjAttrib(ELOController.MaxFieldNo));
+        keyword.KeywordValue = "Zweiter";
+        plugIn.AssignDocumentReference(reference, Field(100), new List<DmsKeyword> { keyword }, 1);
+        client = new IDNET.COM.ELO.Professional();
+        client.PrepareObject(client.GetObjFromGuid(guid), 0, 0);
+        Assert.Equal("¶¶Serienbrief¶Zweiter", client.GetObjAttrib(0));
         var replacement = Path.Combine(FArchive, "neu.txt");
         File.WriteAllText(replacement, "neu");
         plugIn.ReplaceDokument(reference, replacement);
@@ -259,44 +273,58 @@ public class PlugInTests : IDisposable
     [Fact]
     public void ConfigDialogHandsBackItsEditsToTheNextStart()
     {
-        var plugIn = Start(Settings());
-        var steps = new[] { "Neu", "Kopieren", "Maske", "OK" };
-        int step = 0;
-        Answer(form =>
+        var plugIn = Start(Settings((c, d) => d.Mask.MaskLinesList[3] = new MaskLine { KeywordID = Guid.NewGuid() }));
+        bool chosen = false, cancel = false;
+        void Run(velneVoPlugIn dialogOf, params string[] steps)
         {
-            if (form is RenameDocType rename)
+            int step = 0;
+            Answer(form =>
             {
-                Find(rename, "txtbox_newName").Text = "Verträge";
-                Click(rename, "btn_Rename");
-            }
-            else if (form is ChoseDocConfig chose)
-            {
-                ((ComboBox)Find(chose, "ChoseConfig")).SelectedIndex = 0;
-                Click(chose, "Transfer");
-            }
-            else if (form is LayerInformationDialog layer)
-            {
-                var masks = (ComboBox)Find(layer, "DocELOMasken");
-                masks.SelectedItem = masks.Items.Cast<MaskEntry>().Single(m => m.ID == 0);
-                Click(layer, "OK");
-            }
-            else if (Application.OpenForms.Count == 1 && step < steps.Length)
-            {
-                if (step == 0)
+                if (Application.OpenForms.Cast<Form>().Any(f => f.GetType().DeclaringType == typeof(MessageBox)))
                 {
-                    Find(form, "IndexserverURL").Text = "http://localhost:3/ix";
-                    ((NumericUpDown)Find(form, "FieldID")).Value = 200;
+                    if (form.GetType().DeclaringType == typeof(MessageBox)) form.Close();
                 }
-                Click(form, steps[step++]);
-            }
-        }, () => Assert.True(plugIn.ShowConfigDialog()));
+                else if (form is RenameDocType rename)
+                {
+                    Find(rename, "txtbox_newName").Text = "Verträge";
+                    Click(rename, "btn_Rename");
+                }
+                else if (form is ChoseDocConfig chose)
+                {
+                    // The first Übernehmen has nothing chosen: it warns, and the dialog stays open.
+                    if (chosen) ((ComboBox)Find(chose, "ChoseConfig")).SelectedIndex = 0;
+                    chosen = true;
+                    Click(chose, "Transfer");
+                }
+                else if (form is LayerInformationDialog layer)
+                {
+                    var masks = (ComboBox)Find(layer, "DocELOMasken");
+                    masks.SelectedItem = masks.Items.Cast<MaskEntry>().Single(m => m.ID == 0);
+                    Click(layer, cancel ? "Cancel" : "OK");
+                }
+                else if (Application.OpenForms.Count == 1 && step < steps.Length)
+                {
+                    if (steps[step] == "Neu")
+                    {
+                        Find(form, "IndexserverURL").Text = "http://localhost:3/ix";
+                        ((NumericUpDown)Find(form, "FieldID")).Value = 200;
+                    }
+                    Click(form, steps[step++]);
+                }
+            }, () => Assert.True(dialogOf.ShowConfigDialog()));
+        }
+        Run(plugIn, "Neu", "Kopieren", "Maske", "OK");
         var next = Start(plugIn.Settings.ProviderSettings);
+        cancel = true;
+        Run(next, "Maske", "OK");
         Assert.Contains("http://localhost:3/ix", next.Settings.ProviderSettings);
-        var config = (Configuration)new System.Runtime.Serialization.DataContractSerializer(typeof(Configuration)).ReadObject(System.Xml.XmlReader.Create(new StringReader(next.Settings.ProviderSettings)));
+        var config = Read(next.Settings.ProviderSettings);
         Assert.True(config.DocumentConfigurations.TryGetDocumentConfiguration(200, out var copy));
         Assert.Equal("Verträge", copy.ClassificationName);
         Assert.Equal("Kunden", copy.References[0].LevelList[0].GeLevelPart(0).Value);
         Assert.Equal(0, copy.Mask.ID);
+        Assert.True(config.DocumentConfigurations.TryGetDocumentConfiguration(100, out var cancelled));
+        Assert.NotNull(cancelled.Mask.MaskLinesList[3]);
     }
 
     [Fact]
@@ -327,6 +355,7 @@ public class PlugInTests : IDisposable
         Assert.Equal(Acl.Read | Acl.Delete, ELOController.GetInstance().CheckACL(client.GetObjFromGuid(readDelete)));
         Assert.Equal(Acl.Write | Acl.Edit, ELOController.GetInstance().CheckACL(client.GetObjFromGuid(writeEdit)));
         Assert.Equal(Acl.Error, new ELOController().CheckACL(client.GetObjFromGuid(readOnly)));
+        Assert.Null(new ELOController().KeyformsOrdner());
     }
 
     [Fact]

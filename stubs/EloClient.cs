@@ -250,8 +250,9 @@ namespace IDNET.COM.ELO
 
         public string ObjXDate
         {
-            get => FCurrent?.XDate.ToShortDateString() ?? "";
-            set { if (DateTime.TryParse(value, out var d)) FCurrent.XDate = d; }
+            // An object may have no document date: an empty or unreadable date clears it.
+            get => FCurrent == null || FCurrent.XDate == default ? "" : FCurrent.XDate.ToShortDateString();
+            set => FCurrent.XDate = DateTime.TryParse(value, out var d) ? d : default;
         }
 
         public string ObjSDate

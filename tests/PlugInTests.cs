@@ -152,6 +152,12 @@ public class PlugInTests : IDisposable
         Assert.Equal(guid, plugIn.Query(new SearchItem { Caption = "Dokument" }, AdressScope.AllAddresses, new CurrentViewData(), new List<Address>()).Items.Single().Identifier);
         Assert.Empty(plugIn.Query(new SearchItem { Caption = "Dokument" }, AdressScope.AllAddresses, DateTime.Today.AddDays(1), DateTime.MaxValue, new CurrentViewData(), new List<Address>()).Items);
         Assert.EndsWith(".txt", plugIn.GetFileName(guid));
+        var client = new IDNET.COM.ELO.Professional();
+        client.PrepareObjectEx(client.GetObjFromGuid(guid), 0, 0);
+        client.ObjXDate = "";
+        client.UpdateObject();
+        Assert.Equal(guid, plugIn.Query(new SearchItem { Caption = "Dokument" }, AdressScope.AllAddresses, new CurrentViewData(), new List<Address>()).Items.Single().Identifier);
+        Assert.Equal("angebot.txt", plugIn.GetDocumentItem(guid).Caption);
         Assert.True(plugIn.DeleteDocument(guid));
         Assert.Null(plugIn.GetDocumentItem(guid));
     }

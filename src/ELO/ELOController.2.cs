@@ -842,7 +842,7 @@ namespace velneVo.ELO
 
     /// <summary>
     /// Fills archive date, short name, document date and file extension of an existing object into
-    /// docValues. The return value is always false, so callers cannot use it to detect success.
+    /// docValues. The result is true only when the values were read.
     /// </summary>
     public bool ReadDocumentValues(int objID, Mask docValues)
     {
@@ -870,11 +870,12 @@ namespace velneVo.ELO
 
             if (resPrepare >= 2)
             {
-                // Parsing uses the current culture and throws on an empty date.
-                docValues.ArcDate = DateTime.Parse(FELOClient.ObjIDate); // = Ablagedatum
+                // Parsing uses the current culture; an empty or unparsable date is left as it was.
+                if (DateTime.TryParse(FELOClient.ObjIDate, out DateTime arcDate)) docValues.ArcDate = arcDate; // = Ablagedatum
                 docValues.Subject = FELOClient.ObjShort; // = Bezeichnung
-                docValues.DocDate = DateTime.Parse(FELOClient.ObjXDate); // = Dokumentdatum
+                if (DateTime.TryParse(FELOClient.ObjXDate, out DateTime docDate)) docValues.DocDate = docDate; // = Dokumentdatum
                 docValues.FileSuffix = FELOClient.GetDocExt(objID, 1); //Dateiendung
+                return true;
 
             }
             else FLogger.Error(String.Format("Das Dokument {0} konnte nicht in den Speicher geladen werden. Fehlernummer: PrepareObjectEx={1}", objID, resPrepare));
@@ -914,10 +915,11 @@ namespace velneVo.ELO
 
             if (resPrepare >= 2)
             {
-                docValues.Mask.ArcDate = DateTime.Parse(FELOClient.ObjIDate); // = Ablagedatum
+                if (DateTime.TryParse(FELOClient.ObjIDate, out DateTime arcDate)) docValues.Mask.ArcDate = arcDate; // = Ablagedatum
                 docValues.Mask.Subject = FELOClient.ObjShort; // = Bezeichnung
-                docValues.Mask.DocDate = DateTime.Parse(FELOClient.ObjXDate); //= Dokumentdatum
+                if (DateTime.TryParse(FELOClient.ObjXDate, out DateTime docDate)) docValues.Mask.DocDate = docDate; //= Dokumentdatum
                 docValues.Mask.FileSuffix = FELOClient.GetDocExt(objID, 1); //Dateiendung
+                return true;
 
             }
             else FLogger.Error(String.Format("Das Dokument {0} konnte nicht in den Speicher geladen werden. Fehlernummer: PrepareObjectEx={1}", objID, resPrepare));

@@ -1838,8 +1838,9 @@ namespace velneVo.ELO
 
         /// <summary>
         /// Copies the archive date, subject, document date and original file suffix of object objID
-        /// into docValues when PrepareObjectEx returns 2 or more. The dates are parsed with
-        /// DateTime.Parse in the current culture. The result is true only when the values were read.
+        /// into docValues when PrepareObjectEx returns 2 or more. The dates are parsed in the
+        /// current culture; a date that does not parse, such as a missing document date, leaves
+        /// docValues' date as it was. The result is true only when the values were read.
         /// </summary>
         public bool ReadDocumentValues(int objID, Mask docValues)
         {
@@ -1866,9 +1867,9 @@ namespace velneVo.ELO
                 int retcode = FELOClient.PrepareObjectEx(objID, 0, 0);
                 if (retcode >= 2)
                 {
-                    docValues.ArcDate = DateTime.Parse(FELOClient.ObjIDate);
+                    if (DateTime.TryParse(FELOClient.ObjIDate, out DateTime arcDate)) docValues.ArcDate = arcDate;
                     docValues.Subject = FELOClient.ObjShort;
-                    docValues.DocDate = DateTime.Parse(FELOClient.ObjXDate);
+                    if (DateTime.TryParse(FELOClient.ObjXDate, out DateTime docDate)) docValues.DocDate = docDate;
                     docValues.FileSuffix = FELOClient.GetDocExt(objID, (int)FileType.original);
                     return true;
                 }

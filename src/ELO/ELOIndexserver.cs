@@ -1428,8 +1428,8 @@ namespace velneVo.ELO
 
         /// <summary>
         /// Writes the index data of each masked level into the folder created for it, pairing
-        /// objIDs and the non-null levels by position. A folder with a different mask is switched to the level
-        /// mask first. A failure on one folder is logged and the remaining levels go on.
+        /// objIDs and the non-null levels by position. A folder with a different mask is switched to
+        /// the level mask first. A failure on one folder is logged and the remaining levels go on.
         /// </summary>
         private void ChangeStructureInformation(Reference refConfig, string[] objIDs)
         {

@@ -172,10 +172,16 @@ namespace velneVo.Config
 
         private void Cancel_Click(object sender, EventArgs e)
         {
-            // LayerConfig may be the caller's own object, so lines cleared by a mask switch are
-            // given back.
-            if (FSavedLines != null) LayerConfig.MaskLinesList = FSavedLines;
+            // Lines cleared by a mask switch are given back in OnFormClosed.
             Close();
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            // Closed without OK, by Abbrechen or the window's close box: LayerConfig may be the
+            // caller's own object, so lines cleared by a mask switch are given back.
+            if (DialogResult != DialogResult.OK && FSavedLines != null) LayerConfig.MaskLinesList = FSavedLines;
+            base.OnFormClosed(e);
         }
 
         private void OK_Click(object sender, EventArgs e)

@@ -2003,8 +2003,8 @@ namespace velneVo.ELO
                 {
                     string objAttribValue = FELOClient.GetObjAttrib(no);
 
-                    // The value is compared with each ¶-separated term of the field, so a value that is
-                    // already one of its terms, or empty, is not added again.
+                    // The value is compared with each ¶-separated term of the field, so a value
+                    // that is already one of its terms, or empty, is not added again.
                     if (objAttribValue != null && docConfig.Mask.MaskLinesList[no].Value != null && !(docConfig.Mask.MaskLinesList[no].Value.Equals(String.Empty) || objAttribValue.Split('¶').Contains(docConfig.Mask.MaskLinesList[no].Value)))
                     {
                         if (!objAttribValue.Equals(String.Empty))

@@ -1594,8 +1594,8 @@ namespace velneVo.ELO
                     {
                         string objAttribValue = FELOClient.GetObjAttrib(no);
 
-                        // The value is compared with each ¶-separated term of the field, so a value that is
-                        // already one of its terms, or empty, is not added again.
+                        // The value is compared with each ¶-separated term of the field, so a value
+                        // that is already one of its terms, or empty, is not added again.
                         if (objAttribValue != null && docConfig.Mask.MaskLinesList[no].Value != null && !(docConfig.Mask.MaskLinesList[no].Value.Equals(String.Empty) || objAttribValue.Split('¶').Contains(docConfig.Mask.MaskLinesList[no].Value)))
                         {
                             if (!objAttribValue.Equals(String.Empty))
@@ -2193,7 +2193,8 @@ namespace velneVo.ELO
 
         /// <summary>
         /// Loads and sorts the mask list once and returns the cached list afterwards, so masks
-        /// added later are not seen for the lifetime of this instance.
+        /// added later are not seen for the lifetime of this instance. Without a client the result
+        /// is null, and the next call loads again.
         /// </summary>
         public List<MaskEntry> Keyforms()
         {

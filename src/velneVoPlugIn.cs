@@ -445,14 +445,12 @@ namespace velneVo
 
             var success = FDocumentController.GetFileName(identifier, out fileName);
 
-            var response = fileName;
-            
             FLogger.Info("velneVo - Dateiname auslesen - Antwort = " + success.ToString());
             FLogger.Info("velneVo - Dateiname auslesen - Dateiname = " + fileName);
 
             FLogger.Info("velneVo - Dateiname auslesen - Ende");
 
-            return response;
+            return fileName;
         }
 
         public Stream GetStream(string identifier)

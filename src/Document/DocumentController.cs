@@ -131,7 +131,6 @@ namespace velneVo.Document
 						}
 						else
 						{
-							int i = ix;
 							switch (lp.CobraName)
 							{
 								case "Datum.Jahr":
@@ -175,8 +174,7 @@ namespace velneVo.Document
 									break;
 							}
 
-							i = ix;
-							FLogger.Info("Kurzbezeichnung: Level=" + i + ", Wert=" + lp.Value + ", Name=" + lp.CobraName);
+							FLogger.Info("Kurzbezeichnung: Level=" + ix + ", Wert=" + lp.Value + ", Name=" + lp.CobraName);
 						}
 					}
 					else
@@ -265,7 +263,7 @@ namespace velneVo.Document
 							keyName = key.KeywordName;
 						else
 							keyName = "";
-						FLogger.Info(string.Format("Maske: Feld={0}, Wert={1}, Name={2}", (object)j, (object)ml.Value, (object)keyName));
+						FLogger.Info(string.Format("Maske: Feld={0}, Wert={1}, Name={2}", j, ml.Value, keyName));
 					}
 				}
 
@@ -274,11 +272,9 @@ namespace velneVo.Document
 				int numref = 0;
 				foreach (Reference refe in docValues.References)
 				{
-					int levcnt;
 					int levelcounter = 0;
 					foreach (Level lvl in refe.LevelList)
 					{
-						levcnt = levelcounter;
 						if (lvl != null)
 						{
 							// Arbeitsmaske belegen
@@ -322,7 +318,6 @@ namespace velneVo.Document
 
 							for (int i = 0; i < lvl.PartsCount; i++)
 							{
-								int ifg = i;
 								LevelPart lp = lvl.GeLevelPart(i);
 								if (lp != null && lp.TypIsVar)
 								{
@@ -400,18 +395,14 @@ namespace velneVo.Document
 												break;
 										}
 
-										levcnt = levelcounter;
-										int i2 = ifg;
-										FLogger.Info("Ablagepfad: Referenz=" + numref.ToString() + ", Level=" + levcnt + ", Part=" + i2 + ", Wert=" + lp.Value + ", Name=" + lp.CobraName);
+										FLogger.Info("Ablagepfad: Referenz=" + numref.ToString() + ", Level=" + levelcounter + ", Part=" + i + ", Wert=" + lp.Value + ", Name=" + lp.CobraName);
 									}
 								}
 								else
 								{
 									if (lp != null)
 									{
-										levcnt = levelcounter;
-										int i2 = ifg;
-										FLogger.Info("Ablagepfad: Referenz=" + numref.ToString() + ", Level=" + levcnt + ", Part=" + i2 + ", Wert=" + lp.Value + ", Name=" + lp.Value);
+										FLogger.Info("Ablagepfad: Referenz=" + numref.ToString() + ", Level=" + levelcounter + ", Part=" + i + ", Wert=" + lp.Value + ", Name=" + lp.Value);
 									}
 								}
 							}

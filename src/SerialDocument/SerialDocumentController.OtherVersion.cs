@@ -329,9 +329,6 @@ namespace velneVo.SerialDocument
             }
             else
             {
-              // The loop index is saved and restored around the switch so the branches cannot
-              // change the loop position.
-              var lvl = i;
               switch (levelPart.CobraName)
               {
                 case "Datum.Jahr":
@@ -391,7 +388,6 @@ namespace velneVo.SerialDocument
               }
 
               FLogger.Info(string.Format("Kurzbezeichnung: Level={0}, Wert={1}, Name={2}", i, levelPart.Value, levelPart.CobraName));
-              i = lvl;
             }
           }
           else
@@ -505,7 +501,6 @@ namespace velneVo.SerialDocument
           foreach (Level pLevel in reference1.LevelList)
           {
             levelNo++;
-            var lvl = levelNo;
             if (pLevel != null)
             {
               if (pLevel.UseMask)
@@ -538,7 +533,6 @@ namespace velneVo.SerialDocument
 
               for (int i = 0; i < pLevel.PartsCount; i++)
               {
-                var part = i;
                 LevelPart levelPart = pLevel.GeLevelPart(i);
 
                 if ((levelPart != null) && levelPart.TypIsVar)
@@ -616,9 +610,6 @@ namespace velneVo.SerialDocument
                         levelPart.Value = string.Empty;
                         break;
                     }
-
-                    levelNo = lvl;
-                    i = part;
 
                     FLogger.Info(string.Format("Ablagepfad: Referenz={0}, Level={1}, Part={2}, Wert={3}, Name={4}", refNo, levelNo, i, levelPart.Value, levelPart.CobraName));
                   }

@@ -460,8 +460,6 @@ namespace velneVo.SerialDocument
 							{
 								#region CobraTypes
 
-								var lvlBackup = lvl;
-
 								// A part that already has a value is recomputed from its
 								// CobraName, and unknown names clear it. Month and day are padded
 								// to two digits, so month 3 gives 03, while the year is written as
@@ -554,8 +552,6 @@ namespace velneVo.SerialDocument
 								}
 								FLogger.Info(String.Format("Kurzbezeichnung: Level={0}, Wert={1}, Name={2}", lvl,
 									curPart.Value, curPart.CobraName));
-
-								lvl = lvlBackup;
 
 								#endregion
 							}
@@ -660,21 +656,17 @@ namespace velneVo.SerialDocument
 					}
 					
 					// Zielpfad
-					var r0 = -1;
+					var referenceNo = -1;
 
 					foreach (Reference curReference in FSerialDocumentConfig.References)
 					{
-						r0++;
+						referenceNo++;
 
-						var l0 = -1;
+						var levelNo = -1;
 
 						foreach (Level curLevel in curReference.LevelList)
 						{
-							int lvlBackup;
-
-							l0++;
-
-							lvlBackup = l0;
+							levelNo++;
 
 							if (curLevel != null)
 							{
@@ -695,7 +687,7 @@ namespace velneVo.SerialDocument
 
 											curMaskLine.Value = curKeyword != null ? curKeyword.KeywordValue : String.Empty;
 
-											FLogger.Info(String.Format("Ablagepfadmaske: Referenz={0}, Level={1}, Feld={2}, Wert={3}, Name={4}", r0, l0, i, curMaskLine.Value, curKeyword != null ? curKeyword.KeywordName : String.Empty));
+											FLogger.Info(String.Format("Ablagepfadmaske: Referenz={0}, Level={1}, Feld={2}, Wert={3}, Name={4}", referenceNo, levelNo, i, curMaskLine.Value, curKeyword != null ? curKeyword.KeywordName : String.Empty));
 										}
 									}
 								}
@@ -703,8 +695,6 @@ namespace velneVo.SerialDocument
 								// Kurzbezeichnung
 								for (int i = 0; i < curLevel.PartsCount; i++)
 								{
-									var i2 = i;
-
 									LevelPart curPart = curLevel.GeLevelPart(i);
 
 									if (curPart != null && curPart.TypIsVar)
@@ -722,7 +712,7 @@ namespace velneVo.SerialDocument
 											}
 
 											curPart.Value = curKeyword != null ? curKeyword.KeywordValue : String.Empty;
-											FLogger.Info(String.Format("Ablagepfad: Referenz={0}, Level={1}, Part={2}, Wert={3}, Name={4}", r0, l0, i, curPart.Value, curKeyword != null ? curKeyword.KeywordName : String.Empty));
+											FLogger.Info(String.Format("Ablagepfad: Referenz={0}, Level={1}, Part={2}, Wert={3}, Name={4}", referenceNo, levelNo, i, curPart.Value, curKeyword != null ? curKeyword.KeywordName : String.Empty));
 										}
 										else
 										{
@@ -808,10 +798,7 @@ namespace velneVo.SerialDocument
 														break;
 													}
 											}
-											FLogger.Info(String.Format("Ablagepfad: Referenz={0}, Level={1}, Part={2}, Wert={3}, Name={4}", r0, l0, i, curPart.Value, curPart.CobraName));
-
-											l0 = lvlBackup;
-											i = i2;
+											FLogger.Info(String.Format("Ablagepfad: Referenz={0}, Level={1}, Part={2}, Wert={3}, Name={4}", referenceNo, levelNo, i, curPart.Value, curPart.CobraName));
 
 											#endregion
 										}
@@ -820,7 +807,7 @@ namespace velneVo.SerialDocument
 									{
 										if (curPart != null)
 										{
-											FLogger.Info(String.Format("Ablagepfad: Referenz={0}, Level={1}, Part={2}, Wert={3}, Name={4}", r0, l0, i, curPart.Value, curPart.Value));
+											FLogger.Info(String.Format("Ablagepfad: Referenz={0}, Level={1}, Part={2}, Wert={3}, Name={4}", referenceNo, levelNo, i, curPart.Value, curPart.Value));
 										}
 									}
 								}

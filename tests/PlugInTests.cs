@@ -224,7 +224,7 @@ public class PlugInTests : IDisposable
         var subject = Guid.NewGuid();
         var plugIn = Start(Settings((c, d) =>
         {
-            var part = d.References[0].LevelList[0].GeLevelPart(0);
+            var part = d.References[0].LevelList[0].GetLevelPart(0);
             part.Typ = subject;
             part.Value = "";
         }));
@@ -327,7 +327,7 @@ public class PlugInTests : IDisposable
         var config = Read(next.Settings.ProviderSettings);
         Assert.True(config.DocumentConfigurations.TryGetDocumentConfiguration(200, out var copy));
         Assert.Equal("Verträge", copy.ClassificationName);
-        Assert.Equal("Kunden", copy.References[0].LevelList[0].GeLevelPart(0).Value);
+        Assert.Equal("Kunden", copy.References[0].LevelList[0].GetLevelPart(0).Value);
         Assert.Equal(0, copy.Mask.ID);
         Assert.True(config.DocumentConfigurations.TryGetDocumentConfiguration(100, out var cancelled));
         Assert.NotNull(cancelled.Mask.MaskLinesList[3]);
@@ -382,9 +382,9 @@ public class PlugInTests : IDisposable
         field.Value = " ";
         Assert.Equal("", level.GetEloValue(true));
         Assert.Equal("Kunde/", level.GetEloValue(false));
-        level.GeLevelPart(0).Value = "a";
+        level.GetLevelPart(0).Value = "a";
         Assert.Equal("A", level.GetEloValue(false));
-        level.GeLevelPart(0).Value = "";
+        level.GetLevelPart(0).Value = "";
         Assert.Equal("Sonstiges", level.GetEloValue(false));
     }
 }

@@ -10,7 +10,7 @@ namespace velneVo.Config
         /// <summary>
         /// Closing through the title bar leaves this false and name unset.
         /// </summary>
-        public bool Abborted = false;
+        public bool Aborted = false;
 
         public RenameDocType(string s)
         {
@@ -21,11 +21,11 @@ namespace velneVo.Config
         private void btn_Rename_Click(object sender, EventArgs e)
         {
             this.name = txtbox_newName.Text;
-            Abborted = false;
+            Aborted = false;
         }
         private void btn_Cancel_Click(object sender, EventArgs e)
         {
-            Abborted = true;
+            Aborted = true;
         }
 
         private void txtbox_newName_TextChanged(object sender, EventArgs e)

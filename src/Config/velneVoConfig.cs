@@ -153,7 +153,7 @@ namespace velneVo.Config
             using (var dialog = new RenameDocType(name))
             {
                 dialog.ShowDialog();
-                return dialog.Abborted || string.IsNullOrEmpty(dialog.name) ? null : dialog.name;
+                return dialog.Aborted || string.IsNullOrEmpty(dialog.name) ? null : dialog.name;
             }
         }
 

@@ -97,7 +97,7 @@ namespace velneVo.Document
 				// Kurzbezeichnung belegen
 				for (int ix = 0; ix < docValues.KurzBez.PartsCount; ix++)
 				{
-					LevelPart lp = docValues.KurzBez.GeLevelPart(ix);
+					LevelPart lp = docValues.KurzBez.GetLevelPart(ix);
 					if (lp != null && lp.TypIsVar)
 					{
 						// An empty variable part is filled from the keyword whose definition ID
@@ -318,7 +318,7 @@ namespace velneVo.Document
 
 							for (int i = 0; i < lvl.PartsCount; i++)
 							{
-								LevelPart lp = lvl.GeLevelPart(i);
+								LevelPart lp = lvl.GetLevelPart(i);
 								if (lp != null && lp.TypIsVar)
 								{
 									if ((null == lp.Value) || (lp.Value.Equals("")))
@@ -633,7 +633,7 @@ namespace velneVo.Document
 		/// definition. The empty filename makes file-based parts empty, and DoArchive with an empty
 		/// path works on objId.
 		/// </summary>
-		public void ChangeDocumentKeyword(FieldInfo field, DocumentItem document, DmsKeyword newKeyord)
+		public void ChangeDocumentKeyword(FieldInfo field, DocumentItem document, DmsKeyword newKeyword)
 		{
 			try {
 			int objId = int.MinValue;

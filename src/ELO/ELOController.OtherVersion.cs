@@ -445,7 +445,7 @@ namespace velneVo.ELO
     }
 
     //returns true, falls Dokument abgelegt oder verschoben wurde
-    public bool DoArchive(string newFileName, int oldObjId, Classification docConfig, out string identifier, out string shortdecription)
+    public bool DoArchive(string newFileName, int oldObjId, Classification docConfig, out string identifier, out string shortdescription)
     {
       // workId carries the object id of the filed document from the first reference to the later
       // ones, which only add references to it.
@@ -469,7 +469,7 @@ namespace velneVo.ELO
       }
 
       identifier = "";
-      shortdecription = "";
+      shortdescription = "";
 
       // int.MinValue means a new file. Any other id is an existing object: all its references are
       // removed first, and it is moved rather than filed again.
@@ -567,8 +567,8 @@ namespace velneVo.ELO
               {
                 FLogger.Info("Dokument ablegen: ParentID=" + structureLevelCount);
                 identifier = PutDocument(newFileName, structureLevelCount, docConfig);
-                shortdecription = docConfig.KurzBez.GetEloValue(false, true);
-                FLogger.Info(String.Format("Dokument ablegen: Guid={0}, Kurzbezeichnung={1}", identifier, shortdecription));
+                shortdescription = docConfig.KurzBez.GetEloValue(false, true);
+                FLogger.Info(String.Format("Dokument ablegen: Guid={0}, Kurzbezeichnung={1}", identifier, shortdescription));
 
                 // Success is decided only by getting a non-empty GUID back.
                 retVal = !identifier.Equals(String.Empty);
@@ -1662,7 +1662,7 @@ namespace velneVo.ELO
     /// Same flow as the file-based DoArchive, but files the postbox entry at the given line. There
     /// is no move branch, and no references are removed first.
     /// </summary>
-    public bool DoArchive(int line, Classification docConfig, out string identifier, out string shortdecription)
+    public bool DoArchive(int line, Classification docConfig, out string identifier, out string shortdescription)
     {
         var retVal = false;
         var workId = 0;
@@ -1684,7 +1684,7 @@ namespace velneVo.ELO
         }
 
         identifier = String.Empty;
-        shortdecription = String.Empty;
+        shortdescription = String.Empty;
 
         if (docConfig.ReferenceCount > 0) //Struktur gesetzt
         {
@@ -1763,8 +1763,8 @@ namespace velneVo.ELO
 
                         FLogger.Info("Dokument ablegen: ParentID=" + structureLevelCount);
                         identifier = PutDocument(line, structureLevelCount, docConfig);
-                        shortdecription = docConfig.KurzBez.GetEloValue(false, true);
-                        FLogger.Info(String.Format("Dokument ablegen: Guid={0}, Kurzbezeichnung={1}", identifier, shortdecription));
+                        shortdescription = docConfig.KurzBez.GetEloValue(false, true);
+                        FLogger.Info(String.Format("Dokument ablegen: Guid={0}, Kurzbezeichnung={1}", identifier, shortdescription));
 
                         retVal = !identifier.Equals(String.Empty);
                         if (retVal)

@@ -412,7 +412,7 @@ namespace velneVo.ELO
         /// the main location, and each later reference with a built path gets a link into its
         /// folder. The result is true when filing returned a GUID or a move was run.
         /// </summary>
-        public bool DoArchive(string newFileName, int oldObjId, Classification docConfig, out string identifier, out string shortdecription)
+        public bool DoArchive(string newFileName, int oldObjId, Classification docConfig, out string identifier, out string shortdescription)
         {
             bool retval = false;
             // Holds the moved object's ID or, after a successful filing, the new document's
@@ -435,7 +435,7 @@ namespace velneVo.ELO
 
             // The out values start empty and are set only when reference 0 reaches PutDocument.
             identifier = "";
-            shortdecription = "";
+            shortdescription = "";
             //eventuell vorhandene Referenzen im Zielknoten lösen
             if (!oldObjId.Equals(int.MinValue))
             {
@@ -547,8 +547,8 @@ namespace velneVo.ELO
                                     // The short description is computed from KurzBez with the same
                                     // arguments PutDocument used for ObjShort, so it matches what
                                     // was stored.
-                                    shortdecription = docConfig.KurzBez.GetEloValue(false, true);
-                                    FLogger.Info($"Dokument ablegen: Guid={identifier}, Kurzbezeichnung={shortdecription}");
+                                    shortdescription = docConfig.KurzBez.GetEloValue(false, true);
+                                    FLogger.Info($"Dokument ablegen: Guid={identifier}, Kurzbezeichnung={shortdescription}");
                                     retval = !identifier.Equals(string.Empty);
                                     if (retval)
                                     {
@@ -582,12 +582,12 @@ namespace velneVo.ELO
         /// moved and the result is false. The existing references of oldObjId are still removed in
         /// that case.
         /// </summary>
-        public bool DoArchive(string parentPath, string newFileName, int oldObjId, Classification docConfig, out string identifier, out string shortdecription)
+        public bool DoArchive(string parentPath, string newFileName, int oldObjId, Classification docConfig, out string identifier, out string shortdescription)
         {
             bool retval = false;
 
             identifier = "";
-            shortdecription = "";
+            shortdescription = "";
 
             if (!string.IsNullOrWhiteSpace(ELOType))
             {
@@ -626,8 +626,8 @@ namespace velneVo.ELO
                 {
                     FLogger.Info("Dokument ablegen: ParentID=" + lastParentId);
                     identifier = PutDocument(newFileName, lastParentId, docConfig);
-                    shortdecription = docConfig.KurzBez.GetEloValue(false, true);
-                    FLogger.Info($"Dokument ablegen: Guid={identifier}, Kurzbezeichnung={shortdecription}");
+                    shortdescription = docConfig.KurzBez.GetEloValue(false, true);
+                    FLogger.Info($"Dokument ablegen: Guid={identifier}, Kurzbezeichnung={shortdescription}");
                     retval = !identifier.Equals(string.Empty);
                     if (retval)
                     {
@@ -1217,7 +1217,7 @@ namespace velneVo.ELO
         /// nothing is moved: reference 0 always leads to a new filing, and later references link to
         /// the new document.
         /// </summary>
-        public bool DoArchive(int line, Classification docConfig, out string identifier, out string shortdecription)
+        public bool DoArchive(int line, Classification docConfig, out string identifier, out string shortdescription)
         {
             bool retval = false;
             int parentObjId = 0;
@@ -1237,7 +1237,7 @@ namespace velneVo.ELO
             }
 
             identifier = string.Empty;
-            shortdecription = string.Empty;
+            shortdescription = string.Empty;
             if (docConfig.ReferenceCount > 0)
             {
                 int retcode = 0;
@@ -1312,8 +1312,8 @@ namespace velneVo.ELO
                                 //Dokument ablegen
                                 FLogger.Info("Dokument ablegen: ParentID=" + retcode);
                                 identifier = PutDocument(line, retcode, docConfig);
-                                shortdecription = docConfig.KurzBez.GetEloValue(false, true);
-                                FLogger.Info($"Dokument ablegen: Guid={identifier}, Kurzbezeichnung={shortdecription}");
+                                shortdescription = docConfig.KurzBez.GetEloValue(false, true);
+                                FLogger.Info($"Dokument ablegen: Guid={identifier}, Kurzbezeichnung={shortdescription}");
                                 retval = !identifier.Equals(string.Empty);
                                 if (retval)
                                 {

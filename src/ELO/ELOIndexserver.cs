@@ -1214,13 +1214,13 @@ namespace velneVo.ELO
         /// configured reference, then links it into every later reference. oldObjId == int.MinValue
         /// means a new document. Returns whether the first reference was filed.
         /// </summary>
-        public bool DoArchive(string newFileName, int oldObjId, Classification docConfig, out string identifier, out string shortdecription)
+        public bool DoArchive(string newFileName, int oldObjId, Classification docConfig, out string identifier, out string shortdescription)
         {
             bool retValue = false;
 
             int lastObjId = 0;
             identifier = "";
-            shortdecription = "";
+            shortdescription = "";
 
             if (!this.RefreshLogin())
                 return retValue;
@@ -1329,9 +1329,9 @@ namespace velneVo.ELO
 
                                     this.FLogger.Info("Dokument ablegen: ParentID=" + parentId);
                                     identifier = this.PutDocument(newFileName, parentId, docConfig);
-                                    shortdecription = docConfig.KurzBez.GetEloValue(false, true);
+                                    shortdescription = docConfig.KurzBez.GetEloValue(false, true);
 
-                                    this.FLogger.Info(string.Format("Dokument ablegen: Guid={0}, Kurzbezeichnung={1}", identifier, shortdecription));
+                                    this.FLogger.Info(string.Format("Dokument ablegen: Guid={0}, Kurzbezeichnung={1}", identifier, shortdescription));
                                     retValue = !identifier.Equals(string.Empty);
 
                                     if (retValue)
@@ -1380,21 +1380,21 @@ namespace velneVo.ELO
 
                 findIndex.maskId = config.ID.ToString();
 
-                ObjKey[] conitions = new ObjKey[MaxFieldNo];
+                ObjKey[] conditions = new ObjKey[MaxFieldNo];
                 for (int i = 0; i < MaxFieldNo; i++)
                 {
                     MaskLine line = config.MaskLinesList[i];
                     if (line != null)
                     {
-                        var elment = new ObjKey();
+                        var element = new ObjKey();
                         var value = new string[1];
                         value[0] = line.KeywordID.ToString();
-                        elment.id = i;
-                        elment.data = value;
-                        conitions[i] = elment;
+                        element.id = i;
+                        element.data = value;
+                        conditions[i] = element;
                     }
                 }
-                findIndex.objKeys = conitions;
+                findIndex.objKeys = conditions;
                 findInfo.findByIndex = findIndex;
 
 
@@ -1677,19 +1677,19 @@ namespace velneVo.ELO
         /// Same filing flow as the file-based overload, but the document is created through the COM
         /// client from the given line.
         /// </summary>
-        public bool DoArchive(int line, Classification docConfig, out string identifier, out string shortdecription)
+        public bool DoArchive(int line, Classification docConfig, out string identifier, out string shortdescription)
         {
             bool retValue = false;
 
             int lastObjID = 0;
             identifier = "";
-            shortdecription = "";
+            shortdescription = "";
 
             if (!this.RefreshLogin())
                 return retValue;
 
             identifier = string.Empty;
-            shortdecription = string.Empty;
+            shortdescription = string.Empty;
                         
             if (docConfig.ReferenceCount > 0)
             {
@@ -1773,9 +1773,9 @@ namespace velneVo.ELO
 
                                 this.FLogger.Info("Dokument ablegen: ParentID=" + id);
                                 identifier = this.PutDocument(line, id, docConfig);
-                                shortdecription = docConfig.KurzBez.GetEloValue(false, true);
+                                shortdescription = docConfig.KurzBez.GetEloValue(false, true);
 
-                                this.FLogger.Info(string.Format("Dokument ablegen: Guid={0}, Kurzbezeichnung={1}", identifier, shortdecription));
+                                this.FLogger.Info(string.Format("Dokument ablegen: Guid={0}, Kurzbezeichnung={1}", identifier, shortdescription));
                                 retValue = !identifier.Equals(string.Empty);
 
                                 if (retValue)

@@ -53,7 +53,7 @@ namespace velneVo.ELO
             return levelPart;
         }
 
-        public LevelPart GeLevelPart(int index)
+        public LevelPart GetLevelPart(int index)
         {
             if (index < 0 || index > LevelParts.Count - 1) return null;
             return LevelParts[index];

@@ -302,7 +302,7 @@ namespace velneVo.SerialDocument
         // Kurzbezeichnung
         for (int i = 0; i < FSerialDocumentConfig.KurzBez.PartsCount; i++)
         {
-          LevelPart levelPart = FSerialDocumentConfig.KurzBez.GeLevelPart(i);
+          LevelPart levelPart = FSerialDocumentConfig.KurzBez.GetLevelPart(i);
           if ((levelPart != null) && levelPart.TypIsVar)
           {
             // An empty value on a variable part means the configuration has not filled it yet, so
@@ -533,7 +533,7 @@ namespace velneVo.SerialDocument
 
               for (int i = 0; i < pLevel.PartsCount; i++)
               {
-                LevelPart levelPart = pLevel.GeLevelPart(i);
+                LevelPart levelPart = pLevel.GetLevelPart(i);
 
                 if ((levelPart != null) && levelPart.TypIsVar)
                 {

@@ -276,7 +276,7 @@ namespace velneVo.SerialDocument
 		/// <returns></returns>
 		private bool AddSerialDocument(string identification, out DocumentItem documentItem)
 		{
-			var resultBollean = false;
+			var resultBoolean = false;
 
 			documentItem = null;
 
@@ -309,7 +309,7 @@ namespace velneVo.SerialDocument
 								Provider = FProviderName
 							};
 
-							resultBollean = true;
+							resultBoolean = true;
 						}
 						else
 							FLogger.Error("Bei dem Erstellen der Seriendokumentenreferenz in ELO ist ein Fehler aufgetreten.");
@@ -326,7 +326,7 @@ namespace velneVo.SerialDocument
 			}
 
 			// Exceptions are logged and reported as false, with documentItem left null.
-			return resultBollean;
+			return resultBoolean;
 		}
 
 		/// <summary>
@@ -436,7 +436,7 @@ namespace velneVo.SerialDocument
 					// others are just logged.
 					for (int lvl = 0; lvl < FSerialDocumentConfig.KurzBez.PartsCount; lvl++)
 					{
-						LevelPart curPart = FSerialDocumentConfig.KurzBez.GeLevelPart(lvl);
+						LevelPart curPart = FSerialDocumentConfig.KurzBez.GetLevelPart(lvl);
 
 						if (curPart != null && curPart.TypIsVar)
 						{
@@ -695,7 +695,7 @@ namespace velneVo.SerialDocument
 								// Kurzbezeichnung
 								for (int i = 0; i < curLevel.PartsCount; i++)
 								{
-									LevelPart curPart = curLevel.GeLevelPart(i);
+									LevelPart curPart = curLevel.GetLevelPart(i);
 
 									if (curPart != null && curPart.TypIsVar)
 									{

@@ -17,7 +17,7 @@ using Microsoft.Win32;
 
 namespace IDNET.COM.ELO
 {
-    public enum PostboxWildCard { lastentry = -3 }
+    public enum PostboxWildCard { lastentry = -2 }
     public enum ELOReturnCode { error = -2, noObject = -1 }
     public enum ReturnCodes { access = -10, argmissing = -3, denied = -2, ariref = -5, arref = 5 }
     public enum FileType { original = 0 }

@@ -825,8 +825,8 @@ namespace velneVo.ELO
         i = FELOClient.MoveToArchive("#" + parentObjId);
         if (i == 1)
         {
-          // GetEntryId(-2) yields the id of the object just created.
-          i = FELOClient.GetEntryId(-2);
+          // GetEntryId with the lastentry wildcard yields the id of the object just created.
+          i = FELOClient.GetEntryId((int)PostboxWildCard.lastentry);
           if (i > 0)
             sFileId = FELOClient.GetGuidFromObj(i);
           else FLogger.Error(String.Format("Die ObjId des Dokuments {0} konnte nicht ausgelesen werden. GetEntryId={1}", filename, i));
@@ -1585,7 +1585,7 @@ namespace velneVo.ELO
 
                     if (FELOClient.UpdateObject() == 1)
                     {
-                        iOnError = FELOClient.GetEntryId(-2);
+                        iOnError = FELOClient.GetEntryId((int)PostboxWildCard.lastentry);
                         if (iOnError > 0)
                         {
                             parentID = iOnError;
@@ -2206,7 +2206,7 @@ namespace velneVo.ELO
       i = FELOClient.MoveToArchive("#" + parentObjId);
       if (i == 1)
       {
-        i = FELOClient.GetEntryId(-2);
+        i = FELOClient.GetEntryId((int)PostboxWildCard.lastentry);
         if (i > 0)
         {
           sFileId = FELOClient.GetGuidFromObj(i);
@@ -2264,7 +2264,7 @@ namespace velneVo.ELO
                 i = FELOClient.MoveToArchive(string.Empty);
                 if (i == 1)
                 {
-                    i = FELOClient.GetEntryId(-2);
+                    i = FELOClient.GetEntryId((int)PostboxWildCard.lastentry);
                     if (i > 0)
                     {
                         identifier = FELOClient.GetGuidFromObj(i);

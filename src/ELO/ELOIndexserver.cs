@@ -1973,7 +1973,7 @@ namespace velneVo.ELO
                 {
 
 
-                    ret = this.FELOClient.GetEntryId(-2);
+                    ret = this.FELOClient.GetEntryId((int)IDNET.COM.ELO.PostboxWildCard.lastentry);
                     if (ret > 0)
                     {
                         retValue = this.FELOClient.GetGuidFromObj(ret);

@@ -70,7 +70,7 @@ namespace velneVo.Config
 
         private void LoadLayerConfig()
         {
-            var iFound = false;
+            var found = false;
             var iIndex = -1;
             foreach (MaskEntry item in DocELOMasken.Items)
             {
@@ -78,13 +78,13 @@ namespace velneVo.Config
                 if (item.ID.Equals(LayerConfig.ID))
                 {
                     DocELOMasken.SelectedIndex = iIndex;
-                    iFound = true;
+                    found = true;
                     break;
                 }
             }
             // If the mask is missing, the grid keeps whichever mask is selected and shows no
             // assignments.
-            if (!iFound)
+            if (!found)
             {
                 MessageBox.Show("Die ELO Maske konnte nicht gefunden werden. Bitte überprüfen Sie Ihre Konfiguration.");
                 return;

@@ -673,8 +673,7 @@ namespace velneVo.ELO
             }
             if (FELOClient != null && config != null)
             {
-                int mid = config.ID;
-                int retCode = FELOClient.PrepareObjectEx(0, 0, mid);
+                int retCode = FELOClient.PrepareObjectEx(0, 0, config.ID);
                 for (int i = 0; i < MaxFieldNo; i++)
                 {
                     MaskLine line = config.MaskLinesList[i];
